@@ -46,7 +46,7 @@ namespace TelvoZo
                         {
                             // With MaxLength 50, a 60-character value keeps its first 50
                             // characters.
-                            parameters[key] = val?.Substring(0, attr.MaxLength.Value);
+                            parameters[key] = val?.Substring(0, Math.Min(val.Length, attr.MaxLength.Value));
                         }
                     }
 

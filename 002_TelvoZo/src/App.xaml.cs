@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace TelvoZo
+{
+    public partial class App : Application
+    {
+    }
+}
