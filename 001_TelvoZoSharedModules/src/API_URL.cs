@@ -5,7 +5,7 @@ namespace TelvoZo.Shared.Modules {
         /// that uses it. If it moved below, those properties would read null and hold only their
         /// path, such as "/api/v4/login".
         /// </summary>
-        public static string DOMAIN { get; } = "https://pl.service.example";
+        public static string DOMAIN { get; } = System.Environment.GetEnvironmentVariable("TELVOZO_API_URL") ?? "https://pl.service.example";
         /// <summary>
         /// This address does not use DOMAIN, so changing the base address leaves it as it is.
         /// </summary>
