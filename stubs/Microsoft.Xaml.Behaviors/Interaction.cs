@@ -57,6 +57,20 @@ namespace Microsoft.Xaml.Behaviors
 
         internal void Attach(DependencyObject obj)
         {
+            // Like the library, events other than Loaded are hooked once the element has loaded,
+            // so selections made by the first binding pass raise no command.
+            if (obj is FrameworkElement element && !element.IsLoaded && EventName != "Loaded")
+            {
+                RoutedEventHandler onLoaded = null;
+                onLoaded = (s, e) => { element.Loaded -= onLoaded; Hook(obj); };
+                element.Loaded += onLoaded;
+                return;
+            }
+            Hook(obj);
+        }
+
+        void Hook(DependencyObject obj)
+        {
             EventInfo info = obj.GetType().GetEvent(EventName);
             MethodInfo method = typeof(EventTrigger).GetMethod(nameof(OnEvent), BindingFlags.Instance | BindingFlags.NonPublic);
             info.AddEventHandler(obj, Delegate.CreateDelegate(info.EventHandlerType, this, method));
