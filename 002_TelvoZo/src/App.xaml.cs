@@ -1,8 +1,214 @@
+using Hardware.Info;
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading.Tasks;
 using System.Windows;
+using TelvoZo.Components;
+using TelvoZo.Properties;
+using TelvoZo.V4;
 
 namespace TelvoZo
 {
+    /// <summary>
+    /// The application: global state, services and the loading of the service data.
+    /// </summary>
     public partial class App : Application
     {
+        public static V4.Config Config;
+        public static Playlist CachedPlayList;
+        public static Subscription PacksFromSub;
+        public static bool ConfigLoaded;
+        public static bool ChannelLoaded;
+        public static bool PlaylistLoaded;
+        public static bool PlaylistError;
+        public static bool IsLoadLastSelectedChannel;
+        public static bool IsInternetAvalible = true;
+        public static string ChannelError = "";
+        public static Window ActiveWindow;
+
+        /// <summary>
+        /// Hours from UTC of the times the app shows (the playlist's utimezone, else the chosen
+        /// time zone).
+        /// </summary>
+        public static int CurrentTimeZone = Settings.Default.TimeZone;
+
+        /// <summary>
+        /// "Now" in CurrentTimeZone, the zone Utils.UnixTimeStampToDateTime converts to.
+        /// </summary>
+        public static DateTime AppDateTime => new DateTime(DateTime.UtcNow.Ticks).AddHours(CurrentTimeZone);
+
+        public static AppRequest appRequest;
+        public static ModuleAppMetrica moduleAppMetrcia;
+        public static ModuleMediascope moduleMediascope;
+        public static ModuleAd moduleAd;
+        public static NotificationService notificationService;
+        public static SupportService supportService;
+        public static ExceptionService exceptionService;
+        public static SettingsSavedQuality SettingsSavedQuality;
+        public static IHardwareInfo hardwareInfo;
+
+        // Not part of AppRequest.
+        private static readonly RequestSubscription requestSubscription = new RequestSubscription();
+        private static readonly RequestFavoriteList requestFavoriteList = new RequestFavoriteList();
+
+        /// <summary>
+        /// Runs before the StartupUri window is created, on the UI thread.
+        /// </summary>
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            appRequest = new AppRequest();
+            moduleAppMetrcia = new ModuleAppMetrica(true);
+            moduleMediascope = new ModuleMediascope(true);
+            notificationService = new NotificationService();
+            supportService = new SupportService();
+            exceptionService = new ExceptionService();
+            SettingsSavedQuality = new SettingsSavedQuality();
+            hardwareInfo = new HardwareInfo();
+            Task.Run(hardwareInfo.RefreshAll);
+            base.OnStartup(e);
+        }
+
+        /// <summary>
+        /// Start-up data: configuration, playlist, last channel and, when signed in, the packs.
+        /// </summary>
+        public async Task LoadRemoteData()
+        {
+            await LoadConfig();
+            await RequestForCachedPlaylist();
+            await LoadLastSelectedChannel();
+            await GetPacks();
+        }
+
+        public async Task LoadConfig()
+        {
+            var json = await appRequest.requestConfig.PerformRequestConfig();
+            if (json == null)
+                return;
+            Config = JsonConvert.DeserializeObject<V4.Config>(json.ToString());
+            ConfigLoaded = true;
+        }
+
+        /// <summary>
+        /// The saved playlist while it is valid, otherwise a new one; CachedPlayList, PlaylistLoaded
+        /// and PlaylistError hold the outcome when the task ends.
+        /// </summary>
+        public async Task RequestForCachedPlaylist()
+        {
+            await new PlaylistCache().SetPlaylist();
+        }
+
+        public async Task LoadLastSelectedChannel()
+        {
+            var json = await appRequest.requestChannel.PerformRequestChannel(Settings.Default.LastSelectedChannelOurId);
+            if (json == null)
+                return;
+            var channel = JsonConvert.DeserializeObject<V4.Channel>(json.ToString());
+            Dispatcher.Invoke(() => ((ChannelContainer)Resources["ChannelContainer"]).Channel = channel);
+            IsLoadLastSelectedChannel = true;
+            ChannelLoaded = true;
+        }
+
+        public async Task GetPacks()
+        {
+            if (!IsAuthorized())
+            {
+                PacksFromSub = null;
+                return;
+            }
+            var json = await requestSubscription.PerformRequestSubscription();
+            if (json != null)
+                PacksFromSub = JsonConvert.DeserializeObject<Subscription>(json.ToString());
+        }
+
+        /// <summary>
+        /// Sends the local favourites to the account, as comma-separated channel ids.
+        /// </summary>
+        public async Task SyncFavorites()
+        {
+            var ids = new FavoriteList(Settings.Default.FavoriteChannels).data;
+            await appRequest.requestSyncFavorite.PerformRequestSyncFavorite(new Dictionary<string, string> { { "ids", string.Join(",", ids) } });
+        }
+
+        /// <summary>
+        /// When signed in, the account's favourites replace the local ones; then the channel's flag
+        /// is updated.
+        /// </summary>
+        public async Task GetFavoriteListAndCheckChannel(V4.Channel channel)
+        {
+            if (IsAuthorized())
+            {
+                var json = await requestFavoriteList.PerformRequestFavoriteList();
+                var list = json == null ? null : JsonConvert.DeserializeObject<FavoriteList>(json.ToString());
+                if (list != null && list.success && list.data != null)
+                {
+                    var favorites = new StringCollection();
+                    favorites.AddRange(list.data.Select(id => id.ToString()).ToArray());
+                    Settings.Default.FavoriteChannels = favorites;
+                }
+            }
+            CheckChannelFavorite(channel);
+        }
+
+        public void CheckChannelFavorite(V4.Channel channel)
+        {
+            if (channel != null)
+                channel.IsFavorite = Settings.Default.FavoriteChannels.Contains(channel.our_id.ToString());
+        }
+
+        public void UpdateChannelsTvProgrammAndFavorite()
+        {
+            foreach (var channel in CachedPlayList.channels)
+            {
+                channel.UpdateCurrentTvProgramm();
+                CheckChannelFavorite(channel);
+            }
+        }
+
+        /// <summary>
+        /// Switches to the previous or next playable channel of the channel list.
+        /// </summary>
+        public void HandleChangeChannel(bool previous)
+        {
+            var mainPlayer = (TelvoZo.MainWindow.NavViewWindow.DataContext as NavigationViewWindowViewModel).CurrentVM as MainPlayerViewModel;
+            var channels = mainPlayer.PlaylistVM;
+            var channel = previous ? mainPlayer.CurrentVM.getPrevCurrentChannel(channels) : mainPlayer.CurrentVM.getNextCurrentChannel(channels);
+            if (channel == null)
+                return;
+            channels.ChannelsListViewSelectedItem = channel;
+            channels.ChannelsListView?.ScrollIntoView(channel);
+            channels.ChangeChannel();
+        }
+
+        public bool IsAuthorized()
+        {
+            return !string.IsNullOrWhiteSpace(Settings.Default.Xtoken);
+        }
+
+        public bool IsPlayerActive()
+        {
+            return (TelvoZo.MainWindow.NavViewWindow?.DataContext as NavigationViewWindowViewModel)?.CurrentVM is MainPlayerViewModel;
+        }
+
+        /// <summary>
+        /// Starts the app again elevated and shuts this one down; nothing happens if the user
+        /// declines the elevation.
+        /// </summary>
+        public static void RestartAppFromAdmin()
+        {
+            try
+            {
+                Process.Start(new ProcessStartInfo(Utils.DomainFilePath) { UseShellExecute = true, Verb = "runas" });
+            }
+            catch (Win32Exception)
+            {
+                return;
+            }
+            Current.Shutdown();
+        }
     }
 }

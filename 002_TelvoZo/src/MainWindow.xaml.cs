@@ -148,10 +148,10 @@ namespace TelvoZo
         public async Task CheckUpdateV4()
         {
             var res = await App.appRequest.requestUpdateV4.PerformRequestUpdateV4();
-            UpdateV4 update;
+            Update update;
 
             if (res != null)
-                update = JsonConvert.DeserializeObject<UpdateV4>(res.ToString());
+                update = JsonConvert.DeserializeObject<Update>(res.ToString());
             else
                 return;
 

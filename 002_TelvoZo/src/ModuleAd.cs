@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Web.WebView2.Wpf;
-using static TelvoZo.A_Start_a_Shared;
 using static TelvoZo.V4.Config;
 using System.Windows.Threading;
 
@@ -19,13 +18,13 @@ namespace TelvoZo
 
         public TelvoZo.V4.Config config;
 
-        public List<TelvoZo.V4.Config.Ad> Ads;
+        public List<Ad> Ads;
 
         public List<int> sorts;
 
-        public Dictionary<int, List<TelvoZo.V4.Config.Ad>> DictionaryWithAds_NoTarget;
+        public Dictionary<int, List<Ad>> DictionaryWithAds_NoTarget;
 
-        public List<TelvoZo.V4.Config.Ad> Ads_WithTarget;
+        public List<Ad> Ads_WithTarget;
 
         public int sort;
         public int adsIndex;
@@ -136,7 +135,7 @@ namespace TelvoZo
         /// </summary>
         private List<Ad> GetAdsForCurrentChannel(bool target)
         {
-            List<TelvoZo.V4.Config.Ad> AdsForCurrentChannel = null;
+            List<Ad> AdsForCurrentChannel = null;
 
             while (AdsForCurrentChannel == null)
             {
@@ -182,10 +181,10 @@ namespace TelvoZo
             
             if (this.Ads_WithTarget == null)
             {
-                this.Ads_WithTarget = new List<TelvoZo.V4.Config.Ad>(Ads.FindAll(adPredicate => adPredicate.channels.Count > 0));
+                this.Ads_WithTarget = new List<Ad>(Ads.FindAll(adPredicate => adPredicate.channels.Count > 0));
             }
 
-            this.DictionaryWithAds_NoTarget = new Dictionary<int, List<TelvoZo.V4.Config.Ad>>();
+            this.DictionaryWithAds_NoTarget = new Dictionary<int, List<Ad>>();
 
             for (int i = 0; i < this.sorts.Count; i++)
             {

@@ -1,7 +1,5 @@
 using CSCore.CoreAudioAPI;
-using HardwareInfoHelper;
 using TelvoZo.Components;
-using TelvoZo.Components.Exceptions;
 using TelvoZo.Properties;
 using TelvoZo.Shared.Modules;
 using TelvoZo.V4;

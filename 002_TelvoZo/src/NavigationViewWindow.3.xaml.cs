@@ -215,7 +215,7 @@ namespace TelvoZo
                                 rateDialog.Content = innerNwStackPanel;
                                 Properties.Settings.Default.RateRequest = "networkError";
                                 break;
-                            case StoreRateAndReviewStatus.OtherError:
+                            case StoreRateAndReviewStatus.Error:
                                 var innerOtherStackPanel = new StackPanel() { VerticalAlignment = VerticalAlignment.Center, HorizontalAlignment = HorizontalAlignment.Center, Orientation = Orientation.Vertical };
                                 innerOtherStackPanel.Children.Add(new TextBlock() { Text = "Не удалось отправить отзыв" });
                                 innerOtherStackPanel.Children.Add(new TextBlock() { Text = rateResult.ExtendedError.Message });

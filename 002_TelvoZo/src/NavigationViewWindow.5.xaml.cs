@@ -12,9 +12,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using ModernWpf;
-using CSCore.Codecs.MP3;
 using CSCore.CoreAudioAPI;
-using CSCore.SoundOut;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Serialization;
@@ -41,7 +39,6 @@ using Yandex.Metrica;
 using TelvoZo.V4;
 using TelvoZo.Components;
 using Microsoft.Web.WebView2.Wpf;
-using TelvoZo.MyControls;
 using Binding = System.Windows.Data.Binding;
 
 namespace TelvoZo
@@ -65,7 +62,7 @@ namespace TelvoZo
             var simpleStackPanel = LogicalTreeHelper.FindLogicalNode(sender, "simpleStackPanel") as SimpleStackPanel;
             Utils.AnimateBlur(simpleStackPanel, 5);
 
-            var prgrssRing = LogicalTreeHelper.FindLogicalNode(sender, "prgrssRing") as ProgressRing;
+            var prgrssRing = LogicalTreeHelper.FindLogicalNode(sender, "prgrssRing") as ModernWpf.Controls.ProgressRing;
             var style = FindResource("MyProgressRing") as Style;
             prgrssRing.Style = style;
             prgrssRing.IsActive = true;
@@ -166,7 +163,7 @@ namespace TelvoZo
             var simpleStackPanel = LogicalTreeHelper.FindLogicalNode(sender, "simpleStackPanel") as SimpleStackPanel;
             Utils.AnimateBlur(simpleStackPanel, 5);
 
-            var prgrssRing = LogicalTreeHelper.FindLogicalNode(sender, "prgrssRing") as ProgressRing;
+            var prgrssRing = LogicalTreeHelper.FindLogicalNode(sender, "prgrssRing") as ModernWpf.Controls.ProgressRing;
             var style = FindResource("MyProgressRing") as Style;
             prgrssRing.Style = style;
             prgrssRing.IsActive = true;
@@ -375,7 +372,7 @@ namespace TelvoZo
             simpleStackPanel.Children.Add(loginErrorBlock);
             
             // Progress ring
-            var stackPanelDialogContent = new ProgressRing { HorizontalAlignment = System.Windows.HorizontalAlignment.Center, VerticalAlignment = System.Windows.VerticalAlignment.Center, Name = "prgrssRing", IsActive = false };
+            var stackPanelDialogContent = new ModernWpf.Controls.ProgressRing { HorizontalAlignment = System.Windows.HorizontalAlignment.Center, VerticalAlignment = System.Windows.VerticalAlignment.Center, Name = "prgrssRing", IsActive = false };
             var contenGridDialog = new System.Windows.Controls.Grid();
             contenGridDialog.Children.Add(simpleStackPanel);
             contenGridDialog.Children.Add(stackPanelDialogContent);

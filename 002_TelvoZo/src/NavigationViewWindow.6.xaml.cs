@@ -1,5 +1,4 @@
 using TelvoZo.Components;
-using TelvoZo.Services;
 using ModernWpf;
 using ModernWpf.Controls;
 using System;
@@ -149,7 +148,7 @@ namespace TelvoZo
                 ExceptionGrid container = Utils.FindVisualChild<ExceptionGrid>(this);
                 mainGrid.Children.Remove(container);
 
-                NEW_VideoWating_InternetConnect();
+                VideoWating_InternetConnect();
             });
 
             noVideoGrid.MouseMove += BackgroundButton_MouseMove;
@@ -169,7 +168,7 @@ namespace TelvoZo
         {
             var dialog = new SupportDialog
             {
-                DataContext = new SupportDialogViewModel()
+                DataContext = new SupportViewModel()
             };
 
             dialog.Opened += async (ContentDialog sender, ContentDialogOpenedEventArgs args) =>

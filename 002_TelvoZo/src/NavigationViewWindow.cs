@@ -22,7 +22,6 @@ using M3USharp;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.Wpf;
 using Newtonsoft.Json;
-using YandexAppMetrica;
 using Settings = TelvoZo.Properties.Settings;
 using Screen = System.Windows.Forms.Screen;
 

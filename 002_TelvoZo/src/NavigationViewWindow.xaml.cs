@@ -1,11 +1,7 @@
-using CSCore;
 using TelvoZo.Components;
 using TelvoZo.Controls;
-using TelvoZo.EPG.EpgParser;
 using TelvoZo.Properties;
-using TelvoZo.Storages;
 using TelvoZo.V4;
-using TelvoZo.WebEngine;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.Wpf;
 using Newtonsoft.Json;
@@ -29,7 +25,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using System.Xml.Linq;
 using Windows.Services.Store;
-using TelvoZo.Payments;
 
 namespace TelvoZo
 {
@@ -145,7 +140,7 @@ namespace TelvoZo
             }
             if (resp.Equals("HLS_ERROR"))
             {
-                moduleMediascope.StopHeartBeatTimer(break_paused: false);
+                moduleMediascope.StopHeartBeatTimer(false);
             }
             if (resp.Equals("Hls.Events.FRAG_CHANGED"))
             {
@@ -279,7 +274,7 @@ namespace TelvoZo
                 {
                     await GetChannelAspectRatio();
                 }
-                NEW_VideoWating_InternetConnect();
+                VideoWating_InternetConnect();
             }
             else if (resp.Equals("video-paused"))
             {

@@ -33,7 +33,7 @@ namespace TelvoZo
             }
             return false;
         }
-        public async void SetPlaylist()
+        public async Task SetPlaylist()
         {
             if (!IsPlaylistValid) 
             { 

@@ -425,7 +425,7 @@ namespace TelvoZo
                 if (response == null)
                     return;
 
-                FeedBackResponse json = JsonConvert.DeserializeObject<FeedBackResponse>(response.ToString());
+                ForgotPasswordResponse json = JsonConvert.DeserializeObject<ForgotPasswordResponse>(response.ToString());
 
                 // Metrics go out for any parsed response before success is checked, so a report
                 // answered with success false is counted too.

@@ -11,12 +11,12 @@ namespace TelvoZo
         public string url { get; set; }
         public int id { get; set; }
         public DateTime released_at { get; set; }
-        public Version Version
+        public int Version
         {
             get { 
-                // Takes the text after the first 'v', so "v1.4.2" gives 1.4.2. A version string
-                // without 'v' makes the index throw.
-                return new Version(this.version.Split(new char[] { 'v' })[1]); 
+                // Takes the revision of the text after the first 'v', so "v1.4.2.57" gives 57 (-1
+                // without a fourth part). A version string without 'v' makes the index throw.
+                return new Version(this.version.Split(new char[] { 'v' })[1]).Revision; 
             }
         }
     }

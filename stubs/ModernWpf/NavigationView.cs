@@ -68,6 +68,10 @@ namespace ModernWpf.Controls
         /// <summary>Items at the bottom of the pane.</summary>
         public IList FooterMenuItems { get; }
 
+        public static readonly DependencyProperty PaneFooterProperty = DependencyProperty.Register(
+            nameof(PaneFooter), typeof(UIElement), typeof(NavigationView), new PropertyMetadata(null));
+        public UIElement PaneFooter { get => (UIElement)GetValue(PaneFooterProperty); set => SetValue(PaneFooterProperty, value); }
+
         public event TypedEventHandler<NavigationView, NavigationViewSelectionChangedEventArgs> SelectionChanged;
 
         protected override IEnumerator LogicalChildren

@@ -116,7 +116,8 @@ app.MapGet("/api/v4/playlist", (HttpRequest r, int? tz, int? region) =>
 
 app.MapGet("/api/v4/channel", (HttpRequest r, int id, int? region) =>
 {
-    var c = channels.FirstOrDefault(x => x.our_id == id && (x.is_federal || x.region_code == region));
+    // A user who never chose a channel asks for id 0 and gets the first federal one.
+    var c = channels.FirstOrDefault(x => (x.our_id == id || id == 0 && x.is_federal) && (x.is_federal || x.region_code == region));
     return c == null ? Results.NotFound(Fail("Канал не найден")) : Results.Json(Channel(c, r, CurrentUser(r)));
 });
 

@@ -1,4 +1,3 @@
-using TelvoZo.Views.Components;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;

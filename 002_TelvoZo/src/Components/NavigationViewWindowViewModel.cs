@@ -15,6 +15,13 @@ namespace TelvoZo.Components
             set { _currentVM = value; OnPropertyChanged(nameof(CurrentVM)); }
         }
 
+        private V4.Channel _selectedItem;
+        public V4.Channel SelectedItem
+        {
+            get { return _selectedItem; }
+            set { _selectedItem = value; OnPropertyChanged(nameof(SelectedItem)); }
+        }
+
         public NavigationService<NavigationViewWindowViewModel> NavigationService { get; set; }
 
         public NavigationViewWindowViewModel()

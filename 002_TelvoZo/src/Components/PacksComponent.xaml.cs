@@ -10,7 +10,7 @@ namespace TelvoZo.Components
     public partial class PacksComponent : UserControl
     {
         /// <summary>
-        /// Loads PacksComponent.xaml, whose UserControl declares no child content.
+        /// Loads PacksComponent.xaml, which shows the current packs page (CurrentVM).
         /// </summary>
         public PacksComponent()
         {

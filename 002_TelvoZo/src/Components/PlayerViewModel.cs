@@ -15,11 +15,9 @@ using Newtonsoft.Json;
 using ModernWpf.Controls;
 using static TelvoZo.Components.PlayerViewModel;
 using System.Security.Policy;
-using TelvoZo.Controls.NavigationView;
 using System.Windows.Interop;
 using System.Windows.Controls;
 using System.Windows.Shapes;
-using ModernWpf.Media.Animation;
 
 namespace TelvoZo.Components
 {
@@ -954,7 +952,7 @@ namespace TelvoZo.Components
                 {
                     return;
                 }
-                FavoriteResponse resultFavorite = JsonConvert.DeserializeObject<FavoriteResponse>(responseString.ToString());
+                ForgotPasswordResponse resultFavorite = JsonConvert.DeserializeObject<ForgotPasswordResponse>(responseString.ToString());
                 if (resultFavorite.success == true)
                 {
                     
@@ -974,7 +972,7 @@ namespace TelvoZo.Components
                 {
                     return;
                 }
-                FavoriteResponse resultFavorite = JsonConvert.DeserializeObject<FavoriteResponse>(responseString.ToString());
+                ForgotPasswordResponse resultFavorite = JsonConvert.DeserializeObject<ForgotPasswordResponse>(responseString.ToString());
                 if (resultFavorite.success == true)
                 {
                     
@@ -1059,7 +1057,7 @@ namespace TelvoZo.Components
         /// it returns the first channel in the view, or null when the view is empty. If the current
         /// channel is not in the view, IndexOf gives -1 and the walk starts at index 0.
         /// </summary>
-        private Channel getNextCurrentChannel(TvChannelsViewModel tvChannelsViewModel)
+        public Channel getNextCurrentChannel(TvChannelsViewModel tvChannelsViewModel)
         {
             List<Channel> ChannelsList = tvChannelsViewModel.ChannelsCollectionViewSource.View.Cast<Channel>().ToList();
             int currentChannelIndex = ChannelsList.IndexOf(CurrentChannelV4);

@@ -144,7 +144,7 @@ namespace TelvoZo.Components
             AttemptLogin();
         }
 
-        async Task<LoginResponse> RequestLogin()
+        async Task<RegisterResponse> RequestLogin()
         {
             Dictionary<string, string> authValues = new Dictionary<string, string>()
             {
@@ -159,8 +159,8 @@ namespace TelvoZo.Components
                 return null;
             }
 
-            // LoginResponse supplies success, message and data.token, which AttemptLogin reads.
-            LoginResponse loginResponse = JsonConvert.DeserializeObject<LoginResponse>(responseContent.ToString());
+            // RegisterResponse supplies success, message and data.token, which AttemptLogin reads.
+            RegisterResponse loginResponse = JsonConvert.DeserializeObject<RegisterResponse>(responseContent.ToString());
             return loginResponse;
         }
 

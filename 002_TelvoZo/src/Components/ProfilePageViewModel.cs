@@ -92,14 +92,14 @@ namespace TelvoZo.Components
         /// Returns null when there is no response. Otherwise the response's string form is parsed
         /// as JSON, and a parse failure throws to the caller.
         /// </summary>
-        private async Task<V4.LogoutResponse> RequestLogout()
+        private async Task<V4.ForgotPasswordResponse> RequestLogout()
         {
             var response = await App.appRequest.requestLogout.PerformRequestLogout();
             if(response == null)
             {
                 return null;
             }
-            V4.LogoutResponse logoutResponse = JsonConvert.DeserializeObject<V4.LogoutResponse>(response.ToString());
+            V4.ForgotPasswordResponse logoutResponse = JsonConvert.DeserializeObject<V4.ForgotPasswordResponse>(response.ToString());
             return logoutResponse;
         }
         /// <summary>
@@ -113,7 +113,7 @@ namespace TelvoZo.Components
                 NotificationService notifyService = App.notificationService;
                 // Each handled failure shows its message for 2000 ms and then hides the dialog.
                 notifyService.ShowDialogLoader();
-                V4.LogoutResponse logoutResponse = await RequestLogout();
+                V4.ForgotPasswordResponse logoutResponse = await RequestLogout();
                 if (logoutResponse == null)
                 {
                     notifyService.SetNotifyText("Не удалось выйти из аккаунта. Пожалуйста, попробуйте позже. ");

@@ -1,4 +1,3 @@
-using CSCore;
 using TelvoZo.V4;
 using System;
 using System.Collections.Generic;

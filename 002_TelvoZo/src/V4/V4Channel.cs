@@ -11,7 +11,7 @@ namespace TelvoZo.V4 {
     /// Channel model bound to the UI. Only properties that call OnPropertyChanged refresh bindings;
     /// the raw JSON fields do not.
     /// </summary>
-    public class V4Channel : INotifyPropertyChanged, IPrototype<Channel>
+    public class Channel : INotifyPropertyChanged, IPrototype<Channel>
     {
         public int? our_id { get; set; }
         public string name_ru { get; set; }
@@ -29,6 +29,8 @@ namespace TelvoZo.V4 {
             }
         }
         public string address { get; set; }
+        public string url { get; set; }
+        public string url_archive { get; set; }
         private bool _public;
         /// <summary>
         /// Deserializing public as false locks the channel. This writes the isLock field and raises
@@ -58,7 +60,7 @@ namespace TelvoZo.V4 {
         public int sort { get; set; }
         public bool with_archive { get; set; }
         public int? day_archive { get; set; }
-        public bool is_federal { get; set; }
+        public bool? is_federal { get; set; }
         public List<int> categories { get; set; }
         public int category { get; set; }
         public bool promo { get; set; }
@@ -216,8 +218,8 @@ namespace TelvoZo.V4 {
             }
         }
 
-        private bool isLock;
-        public bool IsLock
+        private bool? isLock;
+        public bool? IsLock
         {
             get => isLock;
             set
@@ -274,7 +276,7 @@ namespace TelvoZo.V4 {
 
         // Time offset
         [JsonProperty]
-        public int stimezone { get; set; }
+        public int? stimezone { get; set; }
 
         public Channel CreateDeepCopy()
         {

@@ -1,0 +1,11 @@
+namespace TelvoZo.Components
+{
+    /// <summary>
+    /// Window that hosts a title bar.
+    /// </summary>
+    public enum ECurrentWindow
+    {
+        MainWindow,
+        NavigationViewWindow
+    }
+}

@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace TelvoZo.Components
+{
+    public partial class Packs : UserControl
+    {
+        /// <summary>
+        /// Code-behind only loads the XAML markup; it holds no logic.
+        /// </summary>
+        public Packs()
+        {
+            InitializeComponent();
+        }
+    }
+}

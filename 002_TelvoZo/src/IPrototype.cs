@@ -1,0 +1,7 @@
+namespace TelvoZo
+{
+    public interface IPrototype<T>
+    {
+        T CreateDeepCopy();
+    }
+}
