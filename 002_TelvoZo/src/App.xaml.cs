@@ -74,6 +74,15 @@ namespace TelvoZo
         }
 
         /// <summary>
+        /// Keeps the settings (last channel, playlist cache, window place, ...) for the next start.
+        /// </summary>
+        protected override void OnExit(ExitEventArgs e)
+        {
+            Settings.Default.Save();
+            base.OnExit(e);
+        }
+
+        /// <summary>
         /// Start-up data: configuration, playlist, last channel and, when signed in, the packs.
         /// </summary>
         public async Task LoadRemoteData()

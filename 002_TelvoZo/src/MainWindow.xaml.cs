@@ -302,7 +302,7 @@ namespace TelvoZo
                         Foreground = new SolidColorBrush(ThemeManager.Current.ActualAccentColor),
                     };
                     microsoftLinkTextBlock.PreviewMouseLeftButtonDown += (obj,mea) => { 
-                        System.Diagnostics.Process.Start("https://go.microsoft.com/fwlink/p/?LinkId=2124703"); 
+                        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("https://go.microsoft.com/fwlink/p/?LinkId=2124703") { UseShellExecute = true }); 
                     };
                     panel.Children.Add(microsoftLinkTextBlock);
 

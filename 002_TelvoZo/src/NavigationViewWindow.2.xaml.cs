@@ -225,17 +225,17 @@ namespace TelvoZo
         private void ClickSocial(object sender, RoutedEventArgs e)
         {
             // Buttons are matched by their x:Name, so renaming one in XAML silently disables its
-            // link. On .NET Framework, Process.Start with a URL opens the default browser.
+            // link. A URL opens in the default browser only through the shell.
             switch (((System.Windows.Controls.Button)sender).Name)
             {
                 case "SocialVKBtn":
-                    Process.Start("https://vk.com/sampletvchannel");
+                    Process.Start(new ProcessStartInfo("https://vk.com/sampletvchannel") { UseShellExecute = true });
                     break;
                 case "SocialTelegramBtn":
-                    Process.Start("https://t.me/sampletvchannel");
+                    Process.Start(new ProcessStartInfo("https://t.me/sampletvchannel") { UseShellExecute = true });
                     break;
                 case "SocialOdnoklBtn":
-                    Process.Start("https://ok.ru/sampletvchannel");
+                    Process.Start(new ProcessStartInfo("https://ok.ru/sampletvchannel") { UseShellExecute = true });
                     break;
             }
         }

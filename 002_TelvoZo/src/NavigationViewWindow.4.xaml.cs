@@ -526,11 +526,11 @@ namespace TelvoZo
 
         private void TermsCondition_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            Process.Start("https://assets.tvservice.example/uploads/asset_file/302/terms-of-use.html"); }
+            Process.Start(new ProcessStartInfo("https://assets.tvservice.example/uploads/asset_file/302/terms-of-use.html") { UseShellExecute = true }); }
 
         private void PrivacyPolitic_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            Process.Start("https://assets.tvservice.example/uploads/asset_file/295/policy.html"); 
+            Process.Start(new ProcessStartInfo("https://assets.tvservice.example/uploads/asset_file/295/policy.html") { UseShellExecute = true });
         }
 
         public async void PictureInPicture_Click(object sender, RoutedEventArgs e)

@@ -492,11 +492,11 @@ namespace TelvoZo
 
             if (e.Uri.StartsWith("https://yoomoney.ru/"))
             {
-                System.Diagnostics.Process.Start(e.Uri);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(e.Uri) { UseShellExecute = true });
             }
             else
             {
-                System.Diagnostics.Process.Start(e.Uri);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(e.Uri) { UseShellExecute = true });
 
                 App.moduleAppMetrcia.SendInspectionPercent("клик сайт", moduleAd.adActive);
             }
@@ -655,6 +655,7 @@ namespace TelvoZo
             this.parentWindow = parentWindow;
             this.Owner = parentWindow;
             this.webView = webView;
+            LoggerWebViewConsole.webView = webView;
             this.httpClient = httpClient;
 
             InitHttpClient();

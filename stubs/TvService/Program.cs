@@ -76,11 +76,11 @@ JsonArray Packs() => new(data["packs"].AsArray().Select(p =>
     return (JsonNode)pack;
 }).ToArray());
 
-object Account(User u)
+object Account(User u, string message)
 {
     var token = Guid.NewGuid().ToString("N");
     tokens[token] = u;
-    return new { success = true, message = "", errors = Array.Empty<string>(), data = new { token, user_id = u.Id, hard_id = u.HardId } };
+    return new { success = true, message, errors = Array.Empty<string>(), data = new { token, user_id = u.Id, hard_id = u.HardId } };
 }
 
 object FavoriteAnswer(User u) => new { success = true, message = "", errors = Array.Empty<string>(), data = FavList(u) };
@@ -154,14 +154,14 @@ app.MapPost("/api/v4/register", async (HttpRequest r) =>
     if (f["confirmRules"] != "1") errors.Add("Необходимо принять условия пользовательского соглашения");
     if (errors.Count > 0) return Fail(errors[0], errors.ToArray());
     var u = new User(Interlocked.Increment(ref lastUserId), email, password, Guid.NewGuid().ToString());
-    return users.TryAdd(email, u) ? Account(u) : Fail("Пользователь с таким email уже зарегистрирован");
+    return users.TryAdd(email, u) ? Account(u, "Регистрация прошла успешно") : Fail("Пользователь с таким email уже зарегистрирован");
 });
 
 app.MapPost("/api/v4/login", async (HttpRequest r) =>
 {
     var f = await r.ReadFormAsync();
     return users.TryGetValue(f["email"].ToString().Trim(), out var u) && u.Password == f["password"]
-        ? Account(u) : Fail("Неверный email или пароль");
+        ? Account(u, "Вы вошли в аккаунт") : Fail("Неверный email или пароль");
 });
 
 app.MapGet("/api/v4/logout", (HttpRequest r) =>

@@ -295,7 +295,8 @@ namespace TelvoZo.Components
         {
             App.moduleAppMetrcia.SendEPG();
             
-            if (CurrentChannel.ChannelEpg == null)
+            // The view also calls this when ChannelEpg is set, before its grouped view exists.
+            if (CurrentChannel.ChannelEpg?.CollectionViewSource == null)
                 return;
             
             IEnumerable<TvProgramm> tvProgramms = CurrentChannel.ChannelEpg.CollectionViewSource.Source as IEnumerable<TvProgramm>;

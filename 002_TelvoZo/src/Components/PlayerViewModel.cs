@@ -1053,7 +1053,7 @@ namespace TelvoZo.Components
 
         /// <summary>
         /// Walks forward from the current channel in the view's order. It skips channels that are
-        /// not public or have no stream.common. Candidates run up to index Count - 2. If none fits
+        /// not public or have no stream.common. If none fits
         /// it returns the first channel in the view, or null when the view is empty. If the current
         /// channel is not in the view, IndexOf gives -1 and the walk starts at index 0.
         /// </summary>
@@ -1062,7 +1062,7 @@ namespace TelvoZo.Components
             List<Channel> ChannelsList = tvChannelsViewModel.ChannelsCollectionViewSource.View.Cast<Channel>().ToList();
             int currentChannelIndex = ChannelsList.IndexOf(CurrentChannelV4);
             int Step = 1;
-            while ((currentChannelIndex + Step >= 0) && (currentChannelIndex + Step < ChannelsList.Count -1))
+            while ((currentChannelIndex + Step >= 0) && (currentChannelIndex + Step < ChannelsList.Count))
             {
                 currentChannelIndex += Step;
                 Channel tempChannel = ChannelsList[currentChannelIndex];

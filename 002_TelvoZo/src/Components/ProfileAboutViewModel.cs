@@ -45,12 +45,12 @@ namespace TelvoZo.Components
         {
             // A document path or link from the config is handed to the shell, which opens it with
             // the default handler.
-            Process.Start(App.Config.docs.useragreement);
+            Process.Start(new ProcessStartInfo(App.Config.docs.useragreement) { UseShellExecute = true });
         }
 
         private void Politics(object obj)
         {
-            Process.Start(App.Config.docs.privacypolicy);
+            Process.Start(new ProcessStartInfo(App.Config.docs.privacypolicy) { UseShellExecute = true });
         }
 
         private void BackToProfilePage(object obj)

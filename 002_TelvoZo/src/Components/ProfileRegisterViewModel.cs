@@ -335,12 +335,12 @@ namespace TelvoZo.Components
         private void UserAgreement(object obj)
         {
             // Opens the configured document with the system's default handler.
-            Process.Start(App.Config.docs.useragreement);
+            Process.Start(new ProcessStartInfo(App.Config.docs.useragreement) { UseShellExecute = true });
         }
 
         private void Politics(object obj)
         {
-            Process.Start(App.Config.docs.privacypolicy);
+            Process.Start(new ProcessStartInfo(App.Config.docs.privacypolicy) { UseShellExecute = true });
         }
 
         private void BackToProfilePage(object obj)
