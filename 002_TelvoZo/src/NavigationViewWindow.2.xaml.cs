@@ -551,10 +551,7 @@ namespace TelvoZo
 
         private void SetScrollBarHideTrigger(ScrollViewer scrollViewer)
         {
-            // The new style is based on the current one, so its existing setters survive.
             // ApplyTemplate must run first, or PART_VerticalScrollBar is not yet available.
-            Style style = new Style(typeof(ScrollViewer), scrollViewer.Style);
-
             scrollViewer.ApplyTemplate();
             var vertScrollBar = scrollViewer.Template.FindName("PART_VerticalScrollBar", scrollViewer) as ScrollBar;
 
@@ -587,15 +584,11 @@ namespace TelvoZo
             Storyboard.SetTarget(hideAnimation, vertScrollBar);
             hideStoryboard.Children.Add(hideAnimation);
 
-            // ScrollBar.IsMouseOverProperty is the shared UIElement property, so the trigger
-            // follows the pointer over the whole ScrollViewer. The bar appears 150 ms after entry
-            // and fades in over 200 ms.
-            Trigger trigger = new Trigger { Property = ScrollBar.IsMouseOverProperty, Value = true };
-            trigger.EnterActions.Add(new BeginStoryboard() { Storyboard = showStoryboard });
-            trigger.ExitActions.Add(new BeginStoryboard() { Storyboard = hideStoryboard });
-
-            style.Triggers.Add(trigger);
-            scrollViewer.Style = style;
+            // The storyboards target the bar itself, so they cannot be sealed into a style trigger:
+            // they run on the pointer entering and leaving the whole ScrollViewer. The bar appears
+            // 150 ms after entry and fades in over 200 ms.
+            scrollViewer.MouseEnter += (s, e) => showStoryboard.Begin();
+            scrollViewer.MouseLeave += (s, e) => hideStoryboard.Begin();
         }
 
         public async Task SetChannelEpg(V4.Channel channel)

@@ -182,12 +182,17 @@ namespace ModernWpf.Controls
         protected override void OnMouseLeave(MouseEventArgs e)
         {
             base.OnMouseLeave(e);
+            pressed = false;
             GoToPresenterState("Normal");
         }
+
+        // Only a press that reached the item (not one a Preview handler marked handled) selects it on release.
+        private bool pressed;
 
         protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
         {
             base.OnMouseLeftButtonDown(e);
+            pressed = true;
             GoToPresenterState("Pressed");
         }
 
@@ -195,7 +200,9 @@ namespace ModernWpf.Controls
         {
             base.OnMouseLeftButtonUp(e);
             GoToPresenterState(IsMouseOver ? "PointerOver" : "Normal");
-            IsSelected = true;
+            if (pressed)
+                IsSelected = true;
+            pressed = false;
             e.Handled = true;
         }
     }
