@@ -268,7 +268,7 @@ namespace TelvoZo
                     if (contentObject == null)
                     {
                         // Кольцо загрузки
-                        SetPlayerProgressRingVisibility(Visibility.Hidden);
+                        Dispatcher.Invoke(() => SetPlayerProgressRingVisibility(Visibility.Hidden));
                         return;
                     }
                     else
