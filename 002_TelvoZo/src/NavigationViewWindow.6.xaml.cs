@@ -139,6 +139,25 @@ namespace TelvoZo
             return bitrate;
         }
 
+        private Grid noInternetGrid;
+
+        /// <summary>
+        /// Offline: the no-internet overlay of ado(). Online: that overlay goes if it is shown.
+        /// No dialog is closed.
+        /// </summary>
+        private void NEW_VideoWating_InternetConnect()
+        {
+            if (!Utils.IsInternetAvailable)
+            {
+                ado();
+            }
+            else if (noInternetGrid != null)
+            {
+                mainGrid.Children.Remove(noInternetGrid);
+                noInternetGrid = null;
+            }
+        }
+
         private async void ado()
         {
             App.moduleAppMetrcia.SendToDev_Source = "список каналов";
@@ -148,8 +167,9 @@ namespace TelvoZo
                 ExceptionGrid container = Utils.FindVisualChild<ExceptionGrid>(this);
                 mainGrid.Children.Remove(container);
 
-                VideoWating_InternetConnect();
+                NEW_VideoWating_InternetConnect();
             });
+            noInternetGrid = noVideoGrid;
 
             noVideoGrid.MouseMove += BackgroundButton_MouseMove;
             // An existing ExceptionGrid is removed before the new overlay is added, so only one

@@ -274,7 +274,7 @@ namespace TelvoZo
                 {
                     await GetChannelAspectRatio();
                 }
-                VideoWating_InternetConnect();
+                NEW_VideoWating_InternetConnect();
             }
             else if (resp.Equals("video-paused"))
             {

@@ -205,7 +205,8 @@ namespace TelvoZo
         public static Task<CoreWebView2Environment> CreateCoreWebView2Environment()
         {
             string userDataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TelvoZo.WebView2");
-            return CoreWebView2Environment.CreateAsync(null, userDataFolder);
+            // The page plays without a user gesture: every click goes to the overlay window.
+            return CoreWebView2Environment.CreateAsync(null, userDataFolder, new CoreWebView2EnvironmentOptions("--autoplay-policy=no-user-gesture-required"));
         }
 
         /// <summary>

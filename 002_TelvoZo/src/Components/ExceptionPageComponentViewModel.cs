@@ -6,7 +6,7 @@ namespace TelvoZo.Components
 {
     /// <summary>
     /// Error page: a title, a description and an "Обновить" button that runs the update action and
-    /// then every action added under a key. Adding a key again replaces its action.
+    /// then the actions added under a key since the last run. Adding a key again replaces its action.
     /// </summary>
     public class ExceptionPageComponentViewModel : BaseViewModel
     {
@@ -40,12 +40,15 @@ namespace TelvoZo.Components
         public void AddActionToUpdate(string key, Action action) => updateActions[key] = action;
 
         /// <summary>
-        /// Runs over a copy, since a failing action may add its key again while this runs.
+        /// Runs over a copy and clears the keys first, so an action that fails again adds its key
+        /// again while earlier retries are not repeated.
         /// </summary>
         private void Update(object obj)
         {
+            var actions = updateActions.Values.ToList();
+            updateActions.Clear();
             updateAction?.Invoke();
-            foreach (Action action in updateActions.Values.ToList())
+            foreach (Action action in actions)
                 action();
         }
     }
