@@ -83,14 +83,15 @@ namespace TelvoZo
         }
 
         /// <summary>
-        /// Start-up data: configuration, playlist, last channel and, when signed in, the packs.
+        /// Start-up data: configuration, playlist, when signed in the packs, then the last channel.
         /// </summary>
         public async Task LoadRemoteData()
         {
             await LoadConfig();
-            await RequestForCachedPlaylist();
-            await LoadLastSelectedChannel();
+            await RequestForCachedPlaylist(true);
+            // The channel load releases the start-up screen, and the first play reads the packs.
             await GetPacks();
+            await LoadLastSelectedChannel();
         }
 
         public async Task LoadConfig()
@@ -103,12 +104,15 @@ namespace TelvoZo
         }
 
         /// <summary>
-        /// The saved playlist while it is valid, otherwise a new one; CachedPlayList, PlaylistLoaded
-        /// and PlaylistError hold the outcome when the task ends.
+        /// A new playlist, or with useCache the saved one while it is valid; CachedPlayList,
+        /// PlaylistLoaded and PlaylistError hold the outcome when the task ends. With paid channels
+        /// hidden, channels holds the free ones, as the settings toggle leaves it.
         /// </summary>
-        public async Task RequestForCachedPlaylist()
+        public async Task RequestForCachedPlaylist(bool useCache = false)
         {
-            await new PlaylistCache().SetPlaylist();
+            await new PlaylistCache().SetPlaylist(useCache);
+            if (CachedPlayList != null && !Settings.Default.ShowPaidChannels)
+                CachedPlayList.channels = CachedPlayList.channelsFree;
         }
 
         public async Task LoadLastSelectedChannel()
@@ -117,6 +121,9 @@ namespace TelvoZo
             if (json == null)
                 return;
             var channel = JsonConvert.DeserializeObject<V4.Channel>(json.ToString());
+            // The playlist's own entry, so the channel list and previous/next find it.
+            channel = CachedPlayList?.channels.Find(ch => ch.our_id == channel.our_id) ?? channel;
+            CheckChannelFavorite(channel);
             Dispatcher.Invoke(() => ((ChannelContainer)Resources["ChannelContainer"]).Channel = channel);
             IsLoadLastSelectedChannel = true;
             ChannelLoaded = true;
@@ -169,9 +176,25 @@ namespace TelvoZo
                 channel.IsFavorite = Settings.Default.FavoriteChannels.Contains(channel.our_id.ToString());
         }
 
+        /// <summary>
+        /// Keeps one favourites copy (category 15, as the player's favourite button inserts it) for
+        /// each listed favourite and drops the others, then refreshes programmes and flags.
+        /// </summary>
         public void UpdateChannelsTvProgrammAndFavorite()
         {
-            foreach (var channel in CachedPlayList.channels)
+            var channels = CachedPlayList.channels;
+            var favorites = Settings.Default.FavoriteChannels;
+            channels.RemoveAll(ch => ch.category == 15 && !favorites.Contains(ch.our_id.ToString()));
+            foreach (string id in favorites)
+            {
+                var channel = channels.Find(ch => ch.category != 15 && ch.our_id.ToString() == id);
+                if (channel == null || channels.Exists(ch => ch.category == 15 && ch.our_id == channel.our_id))
+                    continue;
+                var copy = channel.CreateDeepCopy();
+                copy.category = 15;
+                channels.Insert(0, copy);
+            }
+            foreach (var channel in channels)
             {
                 channel.UpdateCurrentTvProgramm();
                 CheckChannelFavorite(channel);

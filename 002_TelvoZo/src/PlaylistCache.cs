@@ -33,9 +33,9 @@ namespace TelvoZo
             }
             return false;
         }
-        public async Task SetPlaylist()
+        public async Task SetPlaylist(bool useCache = true)
         {
-            if (!IsPlaylistValid) 
+            if (!useCache || !IsPlaylistValid) 
             { 
                 await UpdatePlaylist();
             } else {
