@@ -27,5 +27,14 @@ namespace TelvoZo.Tests
             Assert.Equal(new[] { 15, 7, 15 }, new FavoriteList(favorites).data);
             Assert.Empty(new FavoriteList(null).data);
         }
+
+        [Fact]
+        public void FavoriteAnswer_DataIsTheListOfFavouriteIds()
+        {
+            var answer = JsonConvert.DeserializeObject<FavoriteList>("{\"success\":true,\"message\":\"\",\"data\":[3,7]}");
+
+            Assert.True(answer.success);
+            Assert.Equal(new[] { 3, 7 }, answer.data);
+        }
     }
 }

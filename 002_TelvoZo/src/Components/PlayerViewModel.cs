@@ -952,7 +952,7 @@ namespace TelvoZo.Components
                 {
                     return;
                 }
-                ForgotPasswordResponse resultFavorite = JsonConvert.DeserializeObject<ForgotPasswordResponse>(responseString.ToString());
+                FavoriteList resultFavorite = JsonConvert.DeserializeObject<FavoriteList>(responseString.ToString());
                 if (resultFavorite.success == true)
                 {
                     
@@ -972,7 +972,7 @@ namespace TelvoZo.Components
                 {
                     return;
                 }
-                ForgotPasswordResponse resultFavorite = JsonConvert.DeserializeObject<ForgotPasswordResponse>(responseString.ToString());
+                FavoriteList resultFavorite = JsonConvert.DeserializeObject<FavoriteList>(responseString.ToString());
                 if (resultFavorite.success == true)
                 {
                     
