@@ -1,9 +1,11 @@
 // Stand-in for the TV service that TelvoZo calls under API_URL.DOMAIN (/api/v4/...): release, config, playlist,
-// channel, TV guide, accounts (register, login, logout, forgot-password), favourites, subscriptions, payment and
-// feedback. Regions, categories, packs, channels and the daily programme list come from data.json, read at start;
-// accounts, tokens (sent back by the app as X-token), favourites and feedback live in memory. Billing is not rebuilt:
-// payment answers unpaid and subscriptions list no paid pack. /archive/... stands in for the archive stream server
-// behind url_archive: it redirects to the channel's stream. Run: dotnet run --project stubs/TvService [--urls URL]
+// channel, TV guide, accounts (register, login, logout, forgot-password, change-password), favourites, subscriptions,
+// payment and feedback. Regions, categories, packs and channels with their daily programme lists come from data.json,
+// read at start; accounts, tokens (sent back by the app as X-token), favourites and feedback live in memory. Billing is
+// not rebuilt: payment creates a payment that is never paid and subscriptions list no paid pack. /archive/... stands in
+// for the archive stream server behind url_archive: it redirects to the channel's stream, and any other path under it
+// to the same path beside the stream. Every answer allows any origin (the player page's origin is opaque).
+// Run: dotnet run --project stubs/TvService [--urls URL]
 using System.Collections.Concurrent;
 using System.Globalization;
 using System.Text.Json;
@@ -17,7 +19,6 @@ var app = builder.Build();
 var data = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data.json"))).AsObject();
 var regions = data["regions"].Deserialize<List<Region>>();
 var channels = data["channels"].Deserialize<List<Ch>>();
-var programmes = data["programmes"].Deserialize<List<Prog>>();
 var basePacks = data["packs"].AsArray().Where(p => (bool?)p["is_base"] == true).Select(p => (int)p["id"]).ToList();
 string[] weekdays = { "Воскресенье", "Понедельник", "Вторник", "Среда", "Четверг", "Пятница", "Суббота" };
 
@@ -34,12 +35,12 @@ HashSet<int> Favs(User u) => favorites.GetOrAdd(u.Id, _ => new HashSet<int>());
 List<int> FavList(User u) { var f = Favs(u); lock (f) return f.OrderBy(i => i).ToList(); }
 object Fail(string message, params string[] errors) => new { success = false, message, errors, data = (object)null };
 
-// The daily programme list laid over the channel's own days (its stimezone); each programme ends where the next begins.
+// The channel's daily programme list laid over the channel's own days (its stimezone); each programme ends where the next begins.
 List<(long start, long stop, Prog p)> Slots(Ch c, DateTime from, DateTime to)
 {
     var starts = new List<(long, Prog)>();
     for (var d = from; d <= to.AddDays(1); d = d.AddDays(1))
-        foreach (var p in programmes)
+        foreach (var p in c.programmes)
             starts.Add((new DateTimeOffset(d + TimeSpan.Parse(p.start, CultureInfo.InvariantCulture), TimeSpan.FromHours(c.stimezone)).ToUnixTimeSeconds(), p));
     return starts.Zip(starts.Skip(1), (a, b) => (a.Item1, b.Item1, a.Item2)).ToList();
 }
@@ -62,7 +63,7 @@ object Channel(Ch c, HttpRequest r, User u)
         url_archive = archive, c.address, @public = c.pack.All(basePacks.Contains), c.image, tvprogram = 1, is_foreign = false,
         c.region_code, sort = c.our_id, with_archive = c.day_archive > 0, c.day_archive, c.is_federal, categories = new[] { c.category },
         c.category, promo = false, fav = u != null && FavList(u).Contains(c.our_id), hasEpg = true, hidden = false,
-        current = slots.Skip(i).Take(2).Select(s => Programme(c, s)), c.pack, c.stimezone
+        current = slots.Skip(i).Select(s => Programme(c, s)), c.pack, c.stimezone
     };
 }
 
@@ -84,6 +85,12 @@ object Account(User u, string message)
 }
 
 object FavoriteAnswer(User u) => new { success = true, message = "", errors = Array.Empty<string>(), data = FavList(u) };
+
+app.Use((ctx, next) =>
+{
+    ctx.Response.Headers["Access-Control-Allow-Origin"] = "*";
+    return next(ctx);
+});
 
 app.MapGet("/api/v4/release", () => data["release"].DeepClone());
 
@@ -116,8 +123,9 @@ app.MapGet("/api/v4/playlist", (HttpRequest r, int? tz, int? region) =>
 
 app.MapGet("/api/v4/channel", (HttpRequest r, int id, int? region) =>
 {
-    // A user who never chose a channel asks for id 0 and gets the first federal one.
-    var c = channels.FirstOrDefault(x => (x.our_id == id || id == 0 && x.is_federal) && (x.is_federal || x.region_code == region));
+    // A user who never chose a channel asks for id 0 and gets the first federal one, as does one whose channel is not in the region.
+    var c = channels.FirstOrDefault(x => x.our_id == id && (x.is_federal || x.region_code == region))
+        ?? (id == 0 || channels.Any(x => x.our_id == id) ? channels.FirstOrDefault(x => x.is_federal) : null);
     return c == null ? Results.NotFound(Fail("Канал не найден")) : Results.Json(Channel(c, r, CurrentUser(r)));
 });
 
@@ -177,6 +185,21 @@ app.MapPost("/api/v4/forgot-password", async (HttpRequest r) =>
         : Fail("Пользователь с таким email не найден");
 });
 
+app.MapPost("/api/v4/change-password", async (HttpRequest r) =>
+{
+    var u = CurrentUser(r);
+    if (u == null) return Fail("Вы не авторизованы");
+    var f = await r.ReadFormAsync();
+    var password = f["password"].ToString();
+    var errors = new List<string>();
+    if (f["oldPassword"] != u.Password) errors.Add("Неверный текущий пароль");
+    if (password.Length < 6) errors.Add("Пароль должен содержать не менее 6 символов");
+    if (password != f["repeatPassword"]) errors.Add("Пароли не совпадают");
+    if (errors.Count > 0) return Fail(errors[0], errors.ToArray());
+    u.Password = password;
+    return new { success = true, message = "Пароль изменён", errors = Array.Empty<string>(), data = (object)null };
+});
+
 app.MapGet("/api/v4/favorite-list", (HttpRequest r) =>
     CurrentUser(r) is User u ? FavoriteAnswer(u) : new { success = false, message = "Вы не авторизованы", errors = Array.Empty<string>(), data = new List<int>() });
 
@@ -212,8 +235,9 @@ app.MapGet("/api/v4/subscription", (HttpRequest r) => CurrentUser(r) == null
     ? new { success = false, message = "Вы не авторизованы", errors = Array.Empty<string>(), data = new List<object>() }
     : new { success = true, message = "", errors = Array.Empty<string>(), data = new List<object>() });
 
+// Each payment is created with a fresh confirmation token for the payment widget and is never paid.
 app.MapPost("/api/v4/payment", () =>
-    new { success = false, message = "Оплата недоступна", errors = Array.Empty<string>(), data = (object)null, confirmation_token = (string)null });
+    new { success = true, message = "", errors = Array.Empty<string>(), data = (object)null, confirmation_token = $"ct-{Guid.NewGuid()}" });
 
 app.MapPost("/api/v4/feedback", async (HttpRequest r) =>
 {
@@ -231,9 +255,16 @@ app.MapGet("/archive/{address}/index-{start}-{duration}.m3u8", (string address, 
     return c != null && start <= Now() && start >= Now() - c.day_archive * 86400L ? Results.Redirect(c.stream) : Results.NotFound();
 });
 
+// Any other path under a channel's archive (the variant playlists the app asks for there): the same path beside its stream.
+app.MapGet("/archive/{address}/{**path}", (string address, string path) =>
+{
+    var c = channels.FirstOrDefault(x => x.address == address);
+    return c != null ? Results.Redirect(new Uri(new Uri(c.stream), path).ToString()) : Results.NotFound();
+});
+
 app.Run();
 
 record Region(int code, string name, int channel, List<int> tz);
-record Ch(int our_id, string name_ru, string address, string image, int region_code, bool is_federal, int category, List<int> pack, int day_archive, int stimezone, string stream);
+record Ch(int our_id, string name_ru, string address, string image, int region_code, bool is_federal, int category, List<int> pack, int day_archive, int stimezone, string stream, List<Prog> programmes);
 record Prog(string start, string title, string desc, int rating);
-record User(int Id, string Email, string Password, string HardId);
+record User(int Id, string Email, string Password, string HardId) { public string Password { get; set; } = Password; }
