@@ -5,7 +5,9 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
+using System.Net.Http;
 using System.Threading.Tasks;
 using System.Windows;
 using TelvoZo.Components;
@@ -57,10 +59,17 @@ namespace TelvoZo
         private static readonly RequestFavoriteList requestFavoriteList = new RequestFavoriteList();
 
         /// <summary>
-        /// Runs before the StartupUri window is created, on the UI thread.
+        /// Creates the services and opens MainWindow, on the UI thread; started for an update, it
+        /// installs it instead and opens no window.
         /// </summary>
         protected override void OnStartup(StartupEventArgs e)
         {
+            // The elevated copy that MainWindow starts for an accepted update.
+            if (e.Args.Length == 2 && e.Args[0] == "update")
+            {
+                InstallUpdate(e.Args[1]);
+                return;
+            }
             appRequest = new AppRequest();
             moduleAppMetrcia = new ModuleAppMetrica(true);
             moduleMediascope = new ModuleMediascope(true);
@@ -71,6 +80,20 @@ namespace TelvoZo
             hardwareInfo = new HardwareInfo();
             Task.Run(hardwareInfo.RefreshAll);
             base.OnStartup(e);
+            new MainWindow().Show();
+        }
+
+        /// <summary>
+        /// Downloads the installer at url to a temporary file, starts it through the shell and
+        /// shuts down.
+        /// </summary>
+        private async void InstallUpdate(string url)
+        {
+            string file = Path.Combine(Path.GetTempPath(), Path.GetFileName(new Uri(url).LocalPath));
+            using (var client = new HttpClient())
+                File.WriteAllBytes(file, await client.GetByteArrayAsync(url));
+            Process.Start(new ProcessStartInfo(file) { UseShellExecute = true });
+            Shutdown();
         }
 
         /// <summary>

@@ -28,6 +28,7 @@ using DateTime = System.DateTime;
 using UserControl = System.Windows.Controls.UserControl;
 using TextBox = System.Windows.Controls.TextBox;
 using Microsoft.Web.WebView2.Wpf;
+using TelvoZo.Shared.Modules;
 
 namespace TelvoZo
 {
@@ -83,7 +84,7 @@ namespace TelvoZo
                        { "email", email.Text },
                        { "password", password.Password }
                     };
-                    HttpResponseMessage responseHttp = await httpClient.PostAsync("https://api.tvservice.example/api/v4/login", new FormUrlEncodedContent(values));
+                    HttpResponseMessage responseHttp = await httpClient.PostAsync(API_URL.LOGIN, new FormUrlEncodedContent(values));
 
                     var json = await responseHttp.Content.ReadAsStringAsync();
 
@@ -329,7 +330,7 @@ namespace TelvoZo
             {
                 ActionsWithContentDialog();
                 // The request carries whatever X-token header httpClient holds at this point.
-                HttpResponseMessage responseHttp = await httpClient.GetAsync("https://api.tvservice.example/api/v4/logout");
+                HttpResponseMessage responseHttp = await httpClient.GetAsync(API_URL.LOGOUT);
 
                 var json = await responseHttp.Content.ReadAsStringAsync();
 
@@ -476,7 +477,7 @@ namespace TelvoZo
                        { "confirmPassword", confirmPassword.Password },
                        { "confirmRules", "1" }
                     };
-                    HttpResponseMessage responseHttp = await httpClient.PostAsync("https://api.tvservice.example/api/v4/register", new FormUrlEncodedContent(values));
+                    HttpResponseMessage responseHttp = await httpClient.PostAsync(API_URL.REGISTER, new FormUrlEncodedContent(values));
 
                     var json = await responseHttp.Content.ReadAsStringAsync();
 

@@ -39,6 +39,7 @@ using Yandex.Metrica;
 using TelvoZo.V4;
 using TelvoZo.Components;
 using Microsoft.Web.WebView2.Wpf;
+using TelvoZo.Shared.Modules;
 using Binding = System.Windows.Data.Binding;
 
 namespace TelvoZo
@@ -112,7 +113,7 @@ namespace TelvoZo
                     postParameters.Add("password", password.Password);
                     postParameters.Add("repeatPassword", passwordConfirm.Password);
 
-                    var response = await httpClient.PostAsync(new Uri("https://tv-api.example/api/v4/change-password"), new FormUrlEncodedContent(postParameters));
+                    var response = await httpClient.PostAsync(new Uri(API_URL.CHANGE_PASSWORD), new FormUrlEncodedContent(postParameters));
                     var responseContent = await response.Content.ReadAsStringAsync();
 
                     // A network failure or a body that isn't valid JSON throws. The catch below
@@ -184,7 +185,7 @@ namespace TelvoZo
                     Dictionary<string, string> postParameters = new Dictionary<string, string>();
                     postParameters.Add("email", email.Text);
 
-                    var response = await httpClient.PostAsync(new Uri("https://tv-api.example/api/v4/forgot-password"), new FormUrlEncodedContent(postParameters));
+                    var response = await httpClient.PostAsync(new Uri(API_URL.FORGOT_PASSWORD), new FormUrlEncodedContent(postParameters));
                     var responseContent = await response.Content.ReadAsStringAsync();
 
                     var forgotPasswordResponse = JsonConvert.DeserializeObject<ForgotPasswordResponse>(responseContent);
