@@ -37,8 +37,8 @@ namespace TelvoZo
                 {
                     TParams attr = appAttributes[key];
 
-                    // Non-string values, such as an int TYPE, become null here.
-                    string val = parameters[key] as string;
+                    // Non-string values, such as an int TYPE, are checked as their text.
+                    string val = parameters[key]?.ToString();
 
                     if (attr.MaxLength != null)
                     {
@@ -46,7 +46,7 @@ namespace TelvoZo
                         {
                             // With MaxLength 50, a 60-character value keeps its first 50
                             // characters.
-                            parameters[key] = val?.Substring(0, Math.Min(val.Length, attr.MaxLength.Value));
+                            parameters[key] = val = val?.Substring(0, Math.Min(val.Length, attr.MaxLength.Value));
                         }
                     }
 
@@ -91,9 +91,8 @@ namespace TelvoZo
 
         bool ValidateRequiredParams(Dictionary<string, dynamic> parameters, IEnumerable<TParams> requiredAttributes)
         {
-            // The caller must supply TYPE, or the indexer throws. An int TYPE of 4 skips every
-            // required-field check.
-            dynamic type = parameters["TYPE"];
+            // An int TYPE of 4 skips every required-field check; a missing TYPE fails the check.
+            parameters.TryGetValue("TYPE", out dynamic type);
             if (type is int && type == 4)
                 return true;
 
@@ -161,8 +160,8 @@ namespace TelvoZo
 
             try
             {
-                var client = new HttpClient();
-                var httpResponseMessage = await client.GetAsync(metricaLink);
+                using var client = new HttpClient();
+                using var httpResponseMessage = await client.GetAsync(metricaLink);
                 httpResponseMessage.EnsureSuccessStatusCode();
             }
             catch (Exception)

@@ -63,6 +63,19 @@ namespace TelvoZo.Tests
         }
 
         [Fact]
+        public async Task SendData_CutsBeforeEncoding_AndKeepsValuesThatAreNotText()
+        {
+            var parameters = EventParams();
+            parameters["OS"] = "Windows 10 " + new string('x', 60);
+            parameters["IDLC"] = 15;
+
+            string query = await Send(parameters);
+
+            Assert.Contains("&os=Windows%2010%20" + new string('x', 39) + "&", query);
+            Assert.Contains("&idlc=15&", query);
+        }
+
+        [Fact]
         public async Task SendData_WithoutARequiredKey_SendsNothing()
         {
             var parameters = EventParams();
