@@ -19,7 +19,11 @@ namespace TelvoZo
         {
             this.Loaded += CustomWebViewTest_Loaded;
             this.WebMessageReceived += VideoWebView_WebMessageReceived;
-            this.CoreWebView2.NewWindowRequested += CoreWebView2_NewWindowRequested;
+            // CoreWebView2 exists only once its asynchronous initialization has completed.
+            this.CoreWebView2InitializationCompleted += (sender, e) =>
+            {
+                if (e.IsSuccess) this.CoreWebView2.NewWindowRequested += CoreWebView2_NewWindowRequested;
+            };
             instance = this;
         }
 

@@ -143,7 +143,15 @@ namespace TelvoZo
         }
         public async Task CheckUpdate()
         {
-            CheckUpdateV4();
+            // An update answer that cannot be read does not keep the player from starting.
+            try
+            {
+                await CheckUpdateV4();
+            }
+            catch (JsonException)
+            {
+                StartWebView();
+            }
         }
         public async Task CheckUpdateV4()
         {
@@ -238,7 +246,11 @@ namespace TelvoZo
                 }
                 else if (reuslt == ContentDialogResult.None)
                 {
-                    Application.Current.Shutdown();
+                    // Dismissed without a button: the app closes only for a mandatory update.
+                    if (update.critical_release != null && currentVersion < update.critical_release.Version)
+                        Application.Current.Shutdown();
+                    else
+                        StartWebView();
                 }
             }
         }
@@ -342,7 +354,13 @@ namespace TelvoZo
                                 client.DownloadFile("https://go.microsoft.com/fwlink/p/?LinkId=2124703", webView2ClientSetupPath);
                             }
                         }
-                        catch (Exception) { }
+                        catch (Exception)
+                        {
+                            // The failed download is offered again from the connection error page.
+                            progressText.Text = null;
+                            InternetErrorNofity();
+                            return;
+                        }
                         while (!File.Exists(webView2ClientSetupPath))
                         {
                             await Task.Delay(100);

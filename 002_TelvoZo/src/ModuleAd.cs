@@ -87,7 +87,9 @@ namespace TelvoZo
 
             this.FindBlockForShow(adsForCurrentChannel);
 
-            if (this.adActive.sort > 0)
+            // Once a group with a non-zero sort has been gone through, the rotation restarts from
+            // the first group and first ad.
+            if (this.adActive.sort > 0 && this.adsIndex >= adsForCurrentChannel.Count)
             {
                 this.sort = 0;
                 this.adsIndex = 0;

@@ -132,7 +132,7 @@ namespace TelvoZo
                         {
                             if (target == "target")
                             {
-                                var ads = Ads.ads.FindAll(adPredicate => adPredicate.channels.Count > 0 && adPredicate.channels.Contains(channelStore.ChannelID));
+                                var ads = Ads.ads.FindAll(adPredicate => adPredicate.sort == sorts[i] && adPredicate.channels.Count > 0 && adPredicate.channels.Contains(channelStore.ChannelID));
                                 AddAdsToDictionary(dictionary, sorts[i], ads);
                             }
                             else if (target == "not_target")
@@ -160,8 +160,9 @@ namespace TelvoZo
                             // No matching ads at all: returns without EndGetAd, leaving Ad null.
                             return;
                         }
-                        // sort is an index into sorts, not a sort value itself.
-                        List<Ad> currentDictionary = dictionary[sorts[sort]].ToList();
+                        // sort is an index into sorts, not a sort value itself; a group with no
+                        // matching ads has no key.
+                        List<Ad> currentDictionary = dictionary.ContainsKey(sorts[sort]) ? dictionary[sorts[sort]].ToList() : null;
                         if (currentDictionary == null || currentDictionary.Count == 0)
                         {
                             //if dictionary is no more isset, then increase sorts and load new ad or default Ad
@@ -170,7 +171,11 @@ namespace TelvoZo
                                 sort++;
                                 AllBlocksIsError = false;
                                 
-                                if (sorts.Contains(sort))
+                                if (sort >= sorts.Count())
+                                {
+                                    sort = 0;
+                                }
+                                if (dictionary.ContainsKey(sorts[sort]))
                                 {
                                     currentDictionary = dictionary[sorts[sort]].ToList();
                                 }
@@ -201,9 +206,9 @@ namespace TelvoZo
                             {
                                 this.Ad = NAd;
                                 exceptionMessage = null;
-                                // Choosing an ad from a group with a non-zero sort resets the
+                                // Going through a group with a non-zero sort resets the
                                 // rotation to the first group and first ad.
-                                if (NAd.sort > 0)
+                                if (NAd.sort > 0 && AdsIndex >= currentDictionary.Count)
                                 {
                                     AdsIndex = 0;
                                     sort = 0;

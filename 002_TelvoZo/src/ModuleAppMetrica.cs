@@ -131,7 +131,6 @@ namespace TelvoZo
             if (IsAllowSendEvents())
             {
                 var versionname = IsStoreVersion ? "microsoft store" : "лендинг";
-                versionname = "limeplay";
                 // The name is the key and its value is an empty object, so the key itself is the
                 // whole payload.
                 var jsonSource = new Dictionary<string, object>

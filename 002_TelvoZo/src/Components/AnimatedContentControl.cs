@@ -19,7 +19,7 @@ namespace TelvoZo.Components
         /// </summary>
         public static readonly DependencyProperty ContentChangedAnimationsProperty =
             DependencyProperty.RegisterAttached("ContentChangedAnimations", typeof(List<Storyboard>), typeof(AnimatedContentControl),
-                new PropertyMetadata(new List<Storyboard>(), ContentChangedAnimationsPropertyChangedCallback));
+                new PropertyMetadata(null, ContentChangedAnimationsPropertyChangedCallback));
 
         /// <summary>
         /// The property that is set to 
@@ -31,12 +31,16 @@ namespace TelvoZo.Components
         }
         public static List<Storyboard> GetContentChangedAnimations(DependencyObject element)
         {
-            return (List<Storyboard>)element.GetValue(ContentChangedAnimationsProperty);
+            // Each element gets its own list on first read, so XAML collection syntax fills that
+            // list and setting it hooks the control.
+            List<Storyboard> value = (List<Storyboard>)element.GetValue(ContentChangedAnimationsProperty);
+            if (value == null) element.SetValue(ContentChangedAnimationsProperty, value = new List<Storyboard>());
+            return value;
         }
 
         /// <summary>
-        /// Runs only when the attached value changes, so a control that keeps the default list is
-        /// never hooked and never animates.
+        /// Runs when the attached value changes. The control is unhooked while it is out of the
+        /// visual tree, so the descriptor does not keep it alive.
         /// </summary>
         private static void ContentChangedAnimationsPropertyChangedCallback(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs dependencyPropertyChangedEventArgs)
         {
@@ -53,6 +57,12 @@ namespace TelvoZo.Components
             // Without the removal, each new list assigned would add another handler, and every
             // storyboard would begin once more per content change.
             dpd.AddValueChanged(contentControl, ContentChangedHandler);
+            contentControl.Unloaded += (sender, e) => dpd.RemoveValueChanged(contentControl, ContentChangedHandler);
+            contentControl.Loaded += (sender, e) =>
+            {
+                dpd.RemoveValueChanged(contentControl, ContentChangedHandler);
+                dpd.AddValueChanged(contentControl, ContentChangedHandler);
+            };
         }
 
         private static void ContentChangedHandler(object sender, System.EventArgs eventArgs)

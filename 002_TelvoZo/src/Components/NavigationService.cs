@@ -133,8 +133,9 @@ namespace TelvoZo.Components
             // main window's service registers that page.
             var mainPlayerVM = NavigationModels.Where(model => model.Title == "MainPlayer").FirstOrDefault().RouteViewModel as MainPlayerViewModel;
             var playerVM = mainPlayerVM.CurrentVM as PlayerViewModel;
-            // While the stream error panel is visible, playback is left untouched.
-            if(playerVM.ErrorStreamContainerVisibility == Visibility.Visible) return;
+            // Without a player yet, or while the stream error panel is visible, playback is left
+            // untouched.
+            if(playerVM == null || playerVM.ErrorStreamContainerVisibility == Visibility.Visible) return;
             // Pauses only when a webView exists and the player is still playing.
             if (navigationViewWindow.webView != null && !playerVM.IsPaused)
                 playerVM.PlayPauseBool(false);

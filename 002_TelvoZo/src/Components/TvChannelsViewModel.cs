@@ -95,11 +95,11 @@ namespace TelvoZo.Components
             ChannelsCollectionViewSource = InitChannelsCollectionViewSource();
             ChannelsListViewSelectedItem = navigationViewWindow.CurrentChannelV4;
             // A current channel with no current programme is swapped for the playlist entry with
-            // the same our_id. Find gives null when none matches. The selected item was assigned
-            // above, so it still refers to the earlier object.
+            // the same our_id, which is then selected; it is kept when none matches.
             if (navigationViewWindow.CurrentChannelV4.current == null)
             {
-                navigationViewWindow.CurrentChannelV4 = App.CachedPlayList.channels.Find(ch => ch.our_id == navigationViewWindow.CurrentChannelV4.our_id);
+                navigationViewWindow.CurrentChannelV4 = App.CachedPlayList.channels.Find(ch => ch.our_id == navigationViewWindow.CurrentChannelV4.our_id) ?? navigationViewWindow.CurrentChannelV4;
+                ChannelsListViewSelectedItem = navigationViewWindow.CurrentChannelV4;
             }
             if (ChannelsListView != null)
             {
@@ -122,7 +122,8 @@ namespace TelvoZo.Components
             ChannelsListViewSelectedItem = navigationViewWindow.CurrentChannelV4;
             if (navigationViewWindow.CurrentChannelV4.current == null)
             {
-                navigationViewWindow.CurrentChannelV4 = App.CachedPlayList.channels.Find(ch => ch.our_id == navigationViewWindow.CurrentChannelV4.our_id);
+                navigationViewWindow.CurrentChannelV4 = App.CachedPlayList.channels.Find(ch => ch.our_id == navigationViewWindow.CurrentChannelV4.our_id) ?? navigationViewWindow.CurrentChannelV4;
+                ChannelsListViewSelectedItem = navigationViewWindow.CurrentChannelV4;
             }
             if (ChannelsListView != null)
             {
@@ -360,7 +361,7 @@ namespace TelvoZo.Components
                             }
                             // Unlike the list path, this always overwrites the recorded source.
                             App.moduleAppMetrcia.ChannelSourceController("список каналов");
-                            navigationViewWindow.HandleChannelsListViewSelection(channel);
+                            navigationViewWindow.HandleChannelsListViewSelection((Channel)fastChannelsFromSearchChangeTimer.Tag);
                         }
                     }
                 };
@@ -374,6 +375,8 @@ namespace TelvoZo.Components
                     fastChannelsFromSearchChangeTimer.Stop();
                 }
             }
+            // The Tick handler reads the channel of the latest call from Tag.
+            fastChannelsFromSearchChangeTimer.Tag = channel;
             fastChannelsFromSearchChangeTimer.Start();
         }
 
