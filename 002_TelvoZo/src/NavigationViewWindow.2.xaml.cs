@@ -75,21 +75,21 @@ namespace TelvoZo
                                 {
                                     using (CSCore.CoreAudioAPI.AudioSessionControl2 audioSessionControl2 = session.QueryInterface<CSCore.CoreAudioAPI.AudioSessionControl2>())
                                     {
-                                        // Every session whose process is named msedgewebview2 is
-                                        // renamed, matched by exact, case-sensitive process name.
-                                        // Ownership by this app's WebView is not checked.
-                                        if (audioSessionControl2.Process.ProcessName.Equals("msedgewebview2"))
+                                        try
                                         {
-                                            try
+                                            // Every session whose process is named msedgewebview2 is
+                                            // renamed, matched by exact, case-sensitive process name.
+                                            // Ownership by this app's WebView is not checked.
+                                            if (audioSessionControl2.Process.ProcessName.Equals("msedgewebview2"))
                                             {
                                                 // Failures here are caught per session, so one
-                                                // session that refuses the name does not stop the
-                                                // rest.
+                                                // session whose process has exited or that refuses
+                                                // the name does not stop the rest.
                                                 audioSessionControl2.DisplayName = "Sample TV Player";
                                                 audioSessionControl2.IconPath = Utils.IconFilePath;
                                             }
-                                            catch { }
                                         }
+                                        catch { }
                                     }
                                 }
                             }
@@ -464,7 +464,7 @@ namespace TelvoZo
 
                         if (currentTime >= channel.TvProgrammDuration)
                         {
-                            CurrentChannelV4.TvProgramm.TvProgrammProgress = 0;
+                            channel.TvProgramm.TvProgrammProgress = 0;
 
                             if (CurrentChannelV4.TvProgramm != null && CurrentChannelV4.ChannelEpg != null)
                             {
@@ -571,7 +571,8 @@ namespace TelvoZo
             Storyboard showStoryboard = new Storyboard();
             showStoryboard.Children.Add(showAnimation);
 
-            DoubleAnimation hideAnimation = new DoubleAnimation(vertScrollBar.Opacity, 0, TimeSpan.FromMilliseconds(350))
+            // No From value: the fade-out starts from the bar's opacity at that moment.
+            DoubleAnimation hideAnimation = new DoubleAnimation(0, TimeSpan.FromMilliseconds(350))
             {
                 BeginTime = TimeSpan.FromMilliseconds(250),
                 EasingFunction = new CircleEase

@@ -418,9 +418,10 @@ namespace TelvoZo
                     else
                     {
                         App.moduleAppMetrcia.SendSlotShowAdStatus("показ рекламы", "нет");
-                        AdComplete();
+                        // Cleared first, so AdComplete can start the next block.
                         dontHandleChannel = false;
                         adplayed = false;
+                        AdComplete();
                     }
                 }
                 else

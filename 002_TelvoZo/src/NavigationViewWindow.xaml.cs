@@ -516,6 +516,12 @@ namespace TelvoZo
                 test.Start();
                 test.Tick += (sender, e) =>
                 {
+                    // Runs only while the ad is shown; each started ad has a timer of its own.
+                    if (moduleAd.adActive == null)
+                    {
+                        test.Stop();
+                        return;
+                    }
                     if (Settings.Default.TopMost)
                     {
                         ExitPictureInPicture_Click(null, null);

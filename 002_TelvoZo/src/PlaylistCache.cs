@@ -39,9 +39,17 @@ namespace TelvoZo
             { 
                 await UpdatePlaylist();
             } else {
-                App.CachedPlayList = JsonConvert.DeserializeObject<Playlist>(File.ReadAllText(Properties.Settings.Default.Playlist_JSONFilePath));
-                App.PlaylistLoaded = true;
-                App.PlaylistError = false;
+                try
+                {
+                    App.CachedPlayList = JsonConvert.DeserializeObject<Playlist>(File.ReadAllText(Properties.Settings.Default.Playlist_JSONFilePath));
+                    App.PlaylistLoaded = true;
+                    App.PlaylistError = false;
+                }
+                catch (JsonException)
+                {
+                    // A corrupt or cut saved copy is replaced by a fresh download.
+                    await UpdatePlaylist();
+                }
             }
             Playlist = App.CachedPlayList;
             if (App.CachedPlayList == null)

@@ -361,7 +361,7 @@ namespace TelvoZo
 
         /// <summary>
         /// An empty e-mail is allowed; only a non-empty one must pass IsValidEmailAddress. With an
-        /// invalid address the field turns red and nothing is sent.
+        /// invalid address the field turns red, nothing is sent and the dialog stays open.
         /// </summary>
         private async void SendSupportTicket(ContentDialogButtonClickEventArgs args)
         {
@@ -372,6 +372,9 @@ namespace TelvoZo
                 isInvalidEmail = true;
                 IsValidEmail = false;
                 UnCorrectEmailAction();
+                // The dialog stays open for the address to be corrected.
+                args.Cancel = true;
+                deferral.Complete();
             }
             if (!isInvalidEmail)
             {
@@ -408,8 +411,8 @@ namespace TelvoZo
             }
         }
         /// <summary>
-        /// Every failure after the request starts lands in the catch and shows the error message.
-        /// This includes a body that won't parse or that parses to null.
+        /// Every failure after the request starts shows the error message: no answer, and a body
+        /// that won't parse or that parses to null.
         /// </summary>
         private async Task RequestV4FeedBack(HttpClient httpClient, HttpContent content, ContentDialogButtonClickDeferral deferral)
         {
@@ -423,7 +426,10 @@ namespace TelvoZo
 
                 //check response
                 if (response == null)
+                {
+                    ShowFeedbackResult(EFeedbackType.Error, deferral);
                     return;
+                }
 
                 ForgotPasswordResponse json = JsonConvert.DeserializeObject<ForgotPasswordResponse>(response.ToString());
 

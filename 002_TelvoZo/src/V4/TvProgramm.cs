@@ -45,7 +45,7 @@ namespace TelvoZo.V4
                 return false;
             }
         }
-        public string TimestopTime => Timestop.ToString("HH:mm:");
+        public string TimestopTime => Timestop.ToString("HH:mm");
         public bool IsFutureTvProgramm
         {
             get

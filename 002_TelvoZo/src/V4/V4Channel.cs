@@ -135,10 +135,15 @@ namespace TelvoZo.V4 {
                 this.TvProgramm = this.current.FirstOrDefault(item => item.Timestart < App.AppDateTime && item.Timestop > App.AppDateTime);
 
                 int indexSelected = this.current.IndexOf(this.TvProgramm);
-                if(indexSelected < current.Count - 1)
+                if(indexSelected >= 0 && indexSelected < current.Count - 1)
                 {
                     NextTvProgramm = current[indexSelected + 1];
                 };
+            }
+            else if (this.TvProgramm != null && this.TvProgramm.Timestop <= App.AppDateTime)
+            {
+                // An ended programme is dropped, so the guide is checked again.
+                this.TvProgramm = null;
             }
 
             // Falls back to the guide only when current was empty or gave no match.
