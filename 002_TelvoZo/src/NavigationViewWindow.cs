@@ -260,10 +260,10 @@ namespace TelvoZo
                     String m3u8Content = null;
 
                     // Получаем m3u8-плейлист
-                    CurrentChannelV4.UpdateCurrentTvProgramm();
+                    channel.UpdateCurrentTvProgramm();
                     // The stream URL is reset to the common stream on every selection.
-                    CurrentChannelV4.url = CurrentChannelV4.stream.common;
-                    object contentObject = await App.appRequest.requestStream.PerformRequestStream(CurrentChannelV4.url);
+                    channel.url = channel.stream.common;
+                    object contentObject = await App.appRequest.requestStream.PerformRequestStream(channel.url);
                     // Если получить не удалось - выходим
                     if (contentObject == null)
                     {
@@ -282,7 +282,9 @@ namespace TelvoZo
                     // Отображаем канал
                     Dispatcher.Invoke(() =>
                     {
-                        if (ParseAndPlayM3U8ToQualityList(m3u8Content, this.CurrentChannelV4.url))
+                        // A channel chosen meanwhile plays from its own request.
+                        if (channel != this.CurrentChannelV4) return;
+                        if (ParseAndPlayM3U8ToQualityList(m3u8Content, channel.url))
                         {
                             App.moduleAppMetrcia.SendStartWatch(App.moduleAppMetrcia.PreviousChannel);
                             App.moduleAppMetrcia.SendChannelRedirect();
@@ -400,12 +402,14 @@ namespace TelvoZo
             }
             catch (Exception e)
             {
-                // On failure, FirstPlay still runs once if it has not yet, and false tells callers
-                // to skip analytics.
+                // On failure, FirstPlay still runs once if it has not yet, the stream error is
+                // shown in place of the loading ring, and false tells callers to skip analytics.
                 if (!this.firstPlay)
                 {
                     this.FirstPlay();
                 }
+                SetPlayerProgressRingVisibility(Visibility.Hidden);
+                App.appRequest.requestStream.CheckTypeConnectForNotify(E_METRIC_CONNECT_TYPE.STREAM);
                 return false;
             }
         }
@@ -687,6 +691,7 @@ namespace TelvoZo
                         // parsed.
                         var response = await this.httpClient.GetAsync(new Uri(uri));
                         response = await this.httpClient.GetAsync(response.RequestMessage.RequestUri);
+                        response.EnsureSuccessStatusCode();
                         m3u8Content = await response.Content.ReadAsStringAsync();
                     }
                     catch (Exception exception)
@@ -733,6 +738,7 @@ namespace TelvoZo
                         CurrentChannelV4.UpdateCurrentTvProgramm();
                         uri = CurrentChannelV4.url;
                         var response = await this.httpClient.GetAsync(uri);
+                        response.EnsureSuccessStatusCode();
                         m3u8Content = await response.Content.ReadAsStringAsync();
                     } catch (Exception ex){ await this.Dispatcher.Invoke(async () => {
                         dontHandleChannel = true;

@@ -92,6 +92,7 @@ namespace TelvoZo
 			{
 				_isError = true;
 				_error = ex;
+				_response = null;
 				StatusCode = "Error";
 
 				// CheckTypeConnectForNotify is async void, so Invoke returns at its first await.
@@ -251,11 +252,11 @@ namespace TelvoZo
 								var playerViewModel = (playerModel.RouteViewModel as MainPlayerViewModel).CurrentVM as PlayerViewModel;
 								// The pane and its 48-pixel margin come back only outside full
 								// screen, undoing the fade-out done before the page was shown.
-								if (!playerViewModel.IsFullScreenMode)
+								if (playerViewModel?.IsFullScreenMode != true)
 								{
 									Utils.FadeIn(navigationViewWindow.navigationView, 100);
 									navigationViewWindow.controlsEpgPacksContainer.Margin = new Thickness(48, 0, 0, 0);
-									playerViewModel.NavigationViewWindow.TitleBar.TitleBarMode = ETitleBarMode.Player;
+									navigationViewWindow.TitleBar.TitleBarMode = ETitleBarMode.Player;
 								}
 								
 								viewmodel.NavigationService.NavigateTo(playerModel);
@@ -307,11 +308,11 @@ namespace TelvoZo
 								
 								var playerModel = viewmodel.NavigationService.NavigationModels.Where(model => model.Title == "MainPlayer").FirstOrDefault();
 								var playerViewModel = (playerModel.RouteViewModel as MainPlayerViewModel).CurrentVM as PlayerViewModel;
-								if (!playerViewModel.IsFullScreenMode)
+								if (playerViewModel?.IsFullScreenMode != true)
 								{
 									Utils.FadeIn(navigationViewWindow.navigationView, 100);
 									navigationViewWindow.controlsEpgPacksContainer.Margin = new Thickness(48, 0, 0, 0);
-									playerViewModel.NavigationViewWindow.TitleBar.TitleBarMode = ETitleBarMode.Player;
+									navigationViewWindow.TitleBar.TitleBarMode = ETitleBarMode.Player;
 								}
 								
 								viewmodel.NavigationService.NavigateTo(viewmodel.NavigationService.NavigationModels.Where(model => model.Title == "MainPlayer").FirstOrDefault());
@@ -369,9 +370,8 @@ namespace TelvoZo
 					// SHOW MESSAGE AS DIALOG WINDOW
 					if (_response == null)
 					{
-						// Notices for these remaining types show for two seconds, and only while
-						// _response is null. That holds until a call on this instance succeeds
-						// once; a later failure keeps the earlier response.
+						// Notices for these remaining types show for two seconds, while _response
+						// is null, which a failed call sets.
 						App.notificationService.SetNotifyText("Не удалось оформить подписку. Пожалуйста, попробуйте позже. ");
 						App.notificationService.ShowDialogContent();
 						await Task.Delay(2000);

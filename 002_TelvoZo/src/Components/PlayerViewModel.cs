@@ -542,7 +542,7 @@ namespace TelvoZo.Components
             RoutedPropertyChangedEventArgs<double> e = obj as RoutedPropertyChangedEventArgs<double>;
             if (e != null)
             {
-                this.NavigationViewWindow.webView.CoreWebView2.ExecuteScriptAsync("setVolume(" + e.NewValue.ToString() + ")");
+                this.NavigationViewWindow.webView.CoreWebView2.ExecuteScriptAsync("setVolume(" + e.NewValue.ToString(System.Globalization.CultureInfo.InvariantCulture) + ")");
 
                 // Raising the volume from exactly 0 refreshes the mixer name and icon after a 1 s
                 // delay.
@@ -644,6 +644,8 @@ namespace TelvoZo.Components
                 }
                 catch (Exception ex)
                 {
+                    NavigationViewWindow.SetPlayerProgressRingVisibility(Visibility.Collapsed);
+                    App.appRequest.requestStream.CheckTypeConnectForNotify(E_METRIC_CONNECT_TYPE.STREAM);
                     return;
                 }
                 if (NavigationViewWindow.ParseAndPlayM3U8ToQualityList(resultUrl, CurrentChannelV4.url) == true)
@@ -730,6 +732,8 @@ namespace TelvoZo.Components
                 }
                 catch (Exception ex)
                 {
+                    NavigationViewWindow.SetPlayerProgressRingVisibility(Visibility.Collapsed);
+                    App.appRequest.requestStream.CheckTypeConnectForNotify(E_METRIC_CONNECT_TYPE.STREAM);
                     return;
                 }
                 if (NavigationViewWindow.ParseAndPlayM3U8ToQualityList(resultUrl, CurrentChannelV4.url) == true)
@@ -803,10 +807,20 @@ namespace TelvoZo.Components
                 else
                     rectangle.Width = 0;
 
-                slider.MouseLeave -= (sender, e) => rectangle.Width = 0;
-                slider.MouseLeave += (sender, e) => rectangle.Width = 0;
+                slider.MouseLeave -= ClearHoverTrack;
+                slider.MouseLeave += ClearHoverTrack;
             }
 
+        }
+
+        /// <summary>
+        /// Clears the hover track that SliderMouseMove draws once the pointer leaves the slider.
+        /// </summary>
+        private static void ClearHoverTrack(object sender, MouseEventArgs e)
+        {
+            Slider slider = (Slider)sender;
+            if (slider.Template.FindName("HorizontalTrack_FromMousePointer", slider) is Rectangle rectangle)
+                rectangle.Width = 0;
         }
 
         private void PreviewMouseMove(object obj)
@@ -1184,7 +1198,7 @@ namespace TelvoZo.Components
         /// script calls are not awaited. On resume in archive, FTS is the current progress cut to
         /// whole seconds.
         /// </summary>
-        public void PlayPauseBool(bool play)
+        public async void PlayPauseBool(bool play)
         {
             if (play == false)
             {
@@ -1223,7 +1237,7 @@ namespace TelvoZo.Components
                     App.moduleAppMetrcia.metrikaWathTimeTimer.Start();
                 }
 
-                NavigationViewWindow.BackToLiveFromPause();
+                await NavigationViewWindow.BackToLiveFromPause();
                 this.NavigationViewWindow.webView.CoreWebView2.ExecuteScriptAsync("resumeVideo()");
 
 
