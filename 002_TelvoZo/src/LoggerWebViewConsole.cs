@@ -25,8 +25,8 @@ namespace TelvoZo
         {
             // Retries every 200 ms until both webView and a NavigationViewWindow exist. The
             // message is encoded as a JSON string literal. json is inserted as-is, so it must be a
-            // valid JS expression.
-            Application.Current.Dispatcher.Invoke(new Action(async () =>
+            // valid JS expression. The returned task ends once the script call has.
+            await await Application.Current.Dispatcher.InvokeAsync(async () =>
             {
                 var window = Application.Current.Windows.Cast<Window>().Where(window =>
                 {
@@ -41,12 +41,12 @@ namespace TelvoZo
                 }
                 else
                 {
-                    webView.Dispatcher.Invoke(() =>
+                    await webView.Dispatcher.Invoke(() =>
                     {
-                        webView.ExecuteScriptAsync("Logger(" + JsonConvert.SerializeObject(message) + " , " + json + ")");
+                        return webView.ExecuteScriptAsync("Logger(" + JsonConvert.SerializeObject(message) + " , " + json + ")");
                     });
                 }
-            }));
+            });
         }
     }
 }

@@ -150,10 +150,11 @@ namespace TelvoZo
             }
 
             // This runs on every path, including validation failures and caught exceptions, so the
-            // ring, blur and primary button are always restored.
+            // ring, blur and both buttons are always restored.
             prgrssRing.IsActive = false;
             Utils.AnimateBlur(simpleStackPanel, 0);
             sender.IsPrimaryButtonEnabled = true;
+            sender.IsSecondaryButtonEnabled = true;
         }
 
         private async void ForgotPasswordDialog_PrimaryButtonClick(ContentDialog sender, ContentDialogButtonClickEventArgs args)

@@ -96,7 +96,7 @@ namespace TelvoZo.Components
         {
             if (obj is ListView listView && DaysListViewSelectedItem != null)
             {
-                if(DaysListViewSelectedItem.Name.ToString() == TvProgrammListViewSelectedItem.FilterData.ToString() )
+                if(TvProgrammListViewSelectedItem != null && DaysListViewSelectedItem.Name.ToString() == TvProgrammListViewSelectedItem.FilterData.ToString() )
                     listView.ScrollIntoView(TvProgrammListViewSelectedItem);
                 else
                     listView.ScrollIntoView((DaysListViewSelectedItem.Items[0] as TvProgramm));
@@ -139,6 +139,10 @@ namespace TelvoZo.Components
             
             if (CurrentChannel.TvProgramm.timestart == tvProgramm.timestart)
                 return;
+
+            // A programme that is neither in the archive nor on air has nothing to play.
+            if (!tvProgramm.IsArchive && !tvProgramm.IsOnline)
+                return;
             
             this.EPGExit();
             this.navigationViewWindow.SetPlayerProgressRingVisibility(Visibility.Visible);
@@ -174,9 +178,10 @@ namespace TelvoZo.Components
                 }
                 catch (Exception)
                 {
-                    // On a failed request only the spinner is hidden; the channel keeps the new
-                    // programme.
+                    // On a failed request the spinner is hidden and the channel gets back the
+                    // programme it was playing.
                     this.navigationViewWindow.SetPlayerProgressRingVisibility(Visibility.Collapsed);
+                    CurrentChannel.TvProgramm = stopChannel.TvProgramm;
                     return;
                 }
                 
@@ -304,7 +309,8 @@ namespace TelvoZo.Components
             {
                 TvProgramm currentTvProgramm = tvProgramms
                     .FirstOrDefault(item => (item.Timestart < App.AppDateTime) && (item.Timestop > App.AppDateTime));
-                currentTvProgramm.IsOnline = true;
+                if (currentTvProgramm != null)
+                    currentTvProgramm.IsOnline = true;
                 
                 if (TvProgrammListViewSelectedItem != currentTvProgramm)
                 {
@@ -376,15 +382,22 @@ namespace TelvoZo.Components
                 LoadingText = "Загрузка телепрограммы...";
                 LoaderVisibility = Visibility.Visible;
                 var requestEpgStream = await App.appRequest.requestEpg.PerformRequestEpg(CurrentChannel);
-                
-                if (requestEpgStream == null) {
+                ChannelEpg channelEpg = null;
+                try
+                {
+                    if (requestEpgStream != null)
+                        channelEpg = JsonConvert.DeserializeObject<ChannelEpg>(requestEpgStream.ToString());
+                }
+                catch (JsonException) { }
+
+                // No answer, an unreadable one and one without a guide all count as a failure.
+                if (channelEpg?.epg == null) {
                     LoadingText = "Не удалось загрузить телепрограмму , попробуйте позже";
                     LoaderVisibility = Visibility.Hidden;
                     App.moduleAppMetrcia.SendEPG();
                     return;
                 }
                 
-                ChannelEpg channelEpg = JsonConvert.DeserializeObject<ChannelEpg>(requestEpgStream.ToString());
                 // Archive flags are set only for channels that have archive days.
                 if (channelEpg != null && CurrentChannel.day_archive > 0)
                 {

@@ -296,7 +296,12 @@ namespace TelvoZo.Components
 
                     } catch (Exception)
                     {
-
+                        // The account is signed in and its token saved; only reloading its data
+                        // failed.
+                        notifyService.HideDialog();
+                        profileVM.IsAuthorized = true;
+                        ErrorText = "Не удалось обновить данные. Пожалуйста, попробуйте позже.";
+                        IsError = true;
                     }
                 }
             }

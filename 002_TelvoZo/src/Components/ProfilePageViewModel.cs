@@ -132,8 +132,8 @@ namespace TelvoZo.Components
                 }
                 try
                 {
-                    // Cleared in memory first. Save below persists this only after the reloads
-                    // have finished without throwing.
+                    // Cleared in memory first and saved after the reloads, or when one of them
+                    // throws.
                     Properties.Settings.Default.UserEmail = null;
                     Properties.Settings.Default.Xtoken = null;
                     App curApp = Application.Current as App;
@@ -161,9 +161,8 @@ namespace TelvoZo.Components
                         await Task.Delay(200); 
                     }
                     tvvm.UpdatePlaylist(); 
-                    // ProfilePageLoaded below recomputes this from Xtoken, so the value set here
-                    // is temporary.
-                    IsAuthorized = true;
+                    // Signed out; ProfilePageLoaded below recomputes this from Xtoken.
+                    IsAuthorized = false;
                     notifyService.SetNotifyText(logoutResponse.message);
                     notifyService.ShowDialogContent();
                     await Task.Delay(2000);
@@ -175,13 +174,24 @@ namespace TelvoZo.Components
                 }
                 catch (Exception ex)
                 {
-                    
+                    // Signed out on the server: the cleared credentials are saved, the page shows
+                    // the signed-out state and the failed reload is reported.
+                    Properties.Settings.Default.Save();
+                    ProfilePageLoaded();
+                    notifyService.SetNotifyText("Не удалось обновить данные. Пожалуйста, попробуйте позже.");
+                    notifyService.ShowDialogContent();
+                    await Task.Delay(2000);
+                    notifyService.HideDialog();
                 }
 
             }
             catch(Exception ex)
             {
-                
+                // The logout request failed or its answer could not be read.
+                App.notificationService.SetNotifyText("Не удалось выйти из аккаунта. Пожалуйста, попробуйте позже. ");
+                App.notificationService.ShowDialogContent();
+                await Task.Delay(2000);
+                App.notificationService.HideDialog();
             }
             
         } 

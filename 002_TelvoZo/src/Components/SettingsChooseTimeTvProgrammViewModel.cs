@@ -61,7 +61,8 @@ namespace TelvoZo.Components
 
                     var dateTimeFromLocal = DateTime.Now.AddHours(offsetFromLocalToMoscow);
 
-                    var offsetTimeDifference = (Utils.GetLocalMoscowDataTime() - dateTimeFromLocal).Hours;
+                    // Rounded, since the two times are read milliseconds apart.
+                    var offsetTimeDifference = (int)Math.Round((Utils.GetLocalMoscowDataTime() - dateTimeFromLocal).TotalHours);
 
                     Settings.Default.TimeZone = TimeZoneInfo.Local.BaseUtcOffset.Hours - offsetTimeDifference;
 

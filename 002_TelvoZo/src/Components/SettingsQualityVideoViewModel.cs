@@ -54,9 +54,9 @@ namespace TelvoZo.Components
                 new Bitrate {fullname = "Низкое"}
             };
 
-            // The assignment runs the setter, so the update path also runs during construction.
-            // Only the exact names Авто, Высокое and Низкое match.
-            QualitySelectedItem = QualityListViewItems.Where(qua => qua.fullname.Equals(Properties.Settings.Default.QualityFullname)).FirstOrDefault() as Bitrate;
+            // The saved choice is shown without running the setter, so nothing is re-applied until
+            // the user picks. Only the exact names Авто, Высокое and Низкое match.
+            _qualitySelectedItem = QualityListViewItems.Where(qua => qua.fullname.Equals(Properties.Settings.Default.QualityFullname)).FirstOrDefault() as Bitrate;
 
             BackToSettingsMenuCommand = new RelayCommand(BackToSettingsMenu, obj => true);
         }
