@@ -613,6 +613,7 @@ namespace TelvoZo.Components
                     // address, and only its body is parsed.
                     HttpResponseMessage r = await NavigationViewWindow.httpClient.GetAsync(new Uri(m3u8_uri));
                     r = await NavigationViewWindow.httpClient.GetAsync(r.RequestMessage.RequestUri);
+                    r.EnsureSuccessStatusCode();
                     resultArchiveM3U8 = await r.Content.ReadAsStringAsync();
                 }
                 catch (Exception ex)
@@ -640,6 +641,7 @@ namespace TelvoZo.Components
                     // analytics and progress refer to what is airing now.
                     CurrentChannelV4.UpdateCurrentTvProgramm();
                     HttpResponseMessage resultUrl_HM = await NavigationViewWindow.httpClient.GetAsync(CurrentChannelV4.url);
+                    resultUrl_HM.EnsureSuccessStatusCode();
                     resultUrl = await resultUrl_HM.Content.ReadAsStringAsync();
                 }
                 catch (Exception ex)
@@ -694,6 +696,7 @@ namespace TelvoZo.Components
                     // The playlist is requested again from the address the first request ended at,
                     // after redirects, and only this second body is parsed.
                     r = await NavigationViewWindow.httpClient.GetAsync(r.RequestMessage.RequestUri);
+                    r.EnsureSuccessStatusCode();
                     resultArchiveM3U8 = await r.Content.ReadAsStringAsync();
                 }
                 catch (Exception ex)
@@ -728,6 +731,7 @@ namespace TelvoZo.Components
                     }
 
                     HttpResponseMessage resultUrl_HM = await NavigationViewWindow.httpClient.GetAsync(CurrentChannelV4.url);
+                    resultUrl_HM.EnsureSuccessStatusCode();
                     resultUrl = await resultUrl_HM.Content.ReadAsStringAsync();
                 }
                 catch (Exception ex)

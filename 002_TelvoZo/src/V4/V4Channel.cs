@@ -285,7 +285,11 @@ namespace TelvoZo.V4 {
 
         public Channel CreateDeepCopy()
         {
-            return (Channel)this.MemberwiseClone();
+            // The copy shares the programme objects and lists, which its callers rely on, but
+            // not the source's PropertyChanged subscribers.
+            Channel copy = (Channel)this.MemberwiseClone();
+            copy.PropertyChanged = null;
+            return copy;
         }
     }
 }
