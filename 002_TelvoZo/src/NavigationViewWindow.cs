@@ -282,8 +282,8 @@ namespace TelvoZo
                     // Отображаем канал
                     Dispatcher.Invoke(() =>
                     {
-                        // A channel chosen meanwhile plays from its own request.
-                        if (channel != this.CurrentChannelV4) return;
+                        // Another channel chosen meanwhile plays from its own request.
+                        if (channel.our_id != this.CurrentChannelV4.our_id) return;
                         if (ParseAndPlayM3U8ToQualityList(m3u8Content, channel.url))
                         {
                             App.moduleAppMetrcia.SendStartWatch(App.moduleAppMetrcia.PreviousChannel);
