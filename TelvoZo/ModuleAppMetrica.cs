@@ -742,7 +742,7 @@ namespace TelvoZo
             if (IsAllowSendEvents())
             {
                 var jsonSource = new Dictionary<string, object>();
-                var sourceSo = new Dictionary<string, string>
+                var channelDayOffset = new Dictionary<string, string>
                 {
                     { "просмотр",dayCounter.ToString() }
                 };
@@ -774,7 +774,7 @@ namespace TelvoZo
                 // The per-channel day offset is only added when the channel has an EPG.
                 if (appStore.CurrentChannel.ChannelEpg != null)
                 {
-                    jsonSource.Add(appStore.ChannelName + ":" + appStore.ChannelID, sourceSo);
+                    jsonSource.Add(appStore.ChannelName + ":" + appStore.ChannelID, channelDayOffset);
                 }
 
                 var json = JsonConvert.SerializeObject(jsonSource, Formatting.Indented);

@@ -75,11 +75,11 @@ namespace TelvoZo
         {
             try
             {
-                var requestPlaylist = await App.appRequest.requestPlaylist.PerformPlaylist();
-                App.CachedPlayList = JsonConvert.DeserializeObject<Playlist>(requestPlaylist.ToString());
+                var playlistJson = await App.appRequest.requestPlaylist.PerformPlaylist();
+                App.CachedPlayList = JsonConvert.DeserializeObject<Playlist>(playlistJson.ToString());
                 Properties.Settings.Default.Playlist_ValidTimeStamp = App.CachedPlayList.valid;
                 Properties.Settings.Default.Playlist_TimeZone = App.CachedPlayList.utimezone;
-                WritePlaylistToJson(requestPlaylist.ToString());
+                WritePlaylistToJson(playlistJson.ToString());
                 App.PlaylistError = false;
                 App.PlaylistLoaded = true;
             }

@@ -17,7 +17,6 @@ using System.Windows.Media;
 using DateTime = System.DateTime;
 using CheckBox = System.Windows.Controls.CheckBox;
 using Application = System.Windows.Application;
-using Environment1 = System.Environment;
 using Color = System.Windows.Media.Color;
 using ColorConverter = System.Windows.Media.ColorConverter;
 using TimeZoneInfo = System.TimeZoneInfo;
@@ -273,8 +272,8 @@ namespace TelvoZo
         /// </summary>
         public void InitChannelStore()
         {
-            var test = ((ChannelContainer)Application.Current.Resources["ChannelContainer"]);
-            if (test.Channel == null)
+            var channelContainer = ((ChannelContainer)Application.Current.Resources["ChannelContainer"]);
+            if (channelContainer.Channel == null)
             {
                 return;
             }
@@ -486,7 +485,7 @@ namespace TelvoZo
             var appVersion = "Лайм HD TV - " + VersionApp;
             var newLine = "\n";
             var userAgent = Utils.GetXLHDAgent();
-            var machineName = Environment1.MachineName;
+            var machineName = Environment.MachineName;
             var timeType = Settings.Default.UseLocalTime ? "*местное*" : "*московское*";
             var sleepMode = Settings.Default.SleepTimerSwitch ? "вкл" : "выкл";
             var timeZone = Settings.Default.TimeZone;
@@ -594,10 +593,8 @@ namespace TelvoZo
         }
         private void SetAdditionalInfoInControls()
         {
-            var appVersion = "Лайм HD TV - " + VersionApp;
-            info.APP_VERSION = appVersion;
-            var osInfo = Utils.GetOSInfo();
-            info.OS_VERSION = osInfo;
+            info.APP_VERSION = "Лайм HD TV - " + VersionApp;
+            info.OS_VERSION = Utils.GetOSInfo();
             info.CHANNEL_ERROR = App.ChannelError;
         }
         /// <summary>
@@ -612,8 +609,8 @@ namespace TelvoZo
             string newLine = Environment.NewLine;
             foreach (CPU CPU in hardwareInfo.CpuList)
             {
-                string text = "Name:  " + CPU.Name + " " + newLine + string.Format("{0} {1} {2}", "CurrentClockSpeed: ", CPU.CurrentClockSpeed, newLine) + string.Format("{0} {1} {2}", "PercentProcessorTime: ", CPU.PercentProcessorTime, newLine);
-                info.CPU += (text + ((hardwareInfo.CpuList.IndexOf(CPU) < hardwareInfo.CpuList.Count - 1) ? "---------\n" : ""));
+                string cpuText = "Name:  " + CPU.Name + " " + newLine + string.Format("{0} {1} {2}", "CurrentClockSpeed: ", CPU.CurrentClockSpeed, newLine) + string.Format("{0} {1} {2}", "PercentProcessorTime: ", CPU.PercentProcessorTime, newLine);
+                info.CPU += (cpuText + ((hardwareInfo.CpuList.IndexOf(CPU) < hardwareInfo.CpuList.Count - 1) ? "---------\n" : ""));
             }
             foreach (Motherboard Motherboard in hardwareInfo.MotherboardList)
             {
@@ -621,13 +618,13 @@ namespace TelvoZo
             }
             foreach (Memory Memory in hardwareInfo.MemoryList)
             {
-                string text2 = string.Format("{0} {1} {2}", "Capacity: ", Memory.Capacity, newLine) + string.Format("{0} {1} {2}", "Speed: ", Memory.Speed, newLine);
-                info.RAM += (text2 + ((hardwareInfo.MemoryList.IndexOf(Memory) < hardwareInfo.MemoryList.Count - 1) ? "---------\n" : ""));
+                string memoryText = string.Format("{0} {1} {2}", "Capacity: ", Memory.Capacity, newLine) + string.Format("{0} {1} {2}", "Speed: ", Memory.Speed, newLine);
+                info.RAM += (memoryText + ((hardwareInfo.MemoryList.IndexOf(Memory) < hardwareInfo.MemoryList.Count - 1) ? "---------\n" : ""));
             }
             foreach (VideoController VideoController in hardwareInfo.VideoControllerList)
             {
-                string text4 = string.Format("{0} {1} {2}", "CurrentHorizontalResolution: ", VideoController.CurrentHorizontalResolution, newLine) + string.Format("{0} {1} {2}", "CurrentVerticalResolution: ", VideoController.CurrentVerticalResolution, newLine) + "Manufacturer:  " + VideoController.Manufacturer + " " + newLine + "Name:  " + VideoController.Name + " " + newLine + "VideoModeDescription:  " + VideoController.VideoModeDescription + " " + newLine + "VideoProcessor:  " + VideoController.VideoProcessor + " " + newLine;
-                info.GPU += (text4 + ((hardwareInfo.VideoControllerList.IndexOf(VideoController) < hardwareInfo.VideoControllerList.Count - 1) ? "---------\n" : ""));
+                string gpuText = string.Format("{0} {1} {2}", "CurrentHorizontalResolution: ", VideoController.CurrentHorizontalResolution, newLine) + string.Format("{0} {1} {2}", "CurrentVerticalResolution: ", VideoController.CurrentVerticalResolution, newLine) + "Manufacturer:  " + VideoController.Manufacturer + " " + newLine + "Name:  " + VideoController.Name + " " + newLine + "VideoModeDescription:  " + VideoController.VideoModeDescription + " " + newLine + "VideoProcessor:  " + VideoController.VideoProcessor + " " + newLine;
+                info.GPU += (gpuText + ((hardwareInfo.VideoControllerList.IndexOf(VideoController) < hardwareInfo.VideoControllerList.Count - 1) ? "---------\n" : ""));
             }
         }
         /// <summary>

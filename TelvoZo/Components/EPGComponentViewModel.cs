@@ -248,14 +248,14 @@ namespace TelvoZo.Components
             TvProgramm nextTvProgramm = null;
             if (currentTvProgramm != null)
             {
-                IEnumerator<TvProgramm> qualitiesEnumerator = (CurrentChannel.ChannelEpg.CollectionViewSource.Source as IEnumerable<TvProgramm>).GetEnumerator();
-                while (qualitiesEnumerator.MoveNext())
+                IEnumerator<TvProgramm> tvProgrammsEnumerator = (CurrentChannel.ChannelEpg.CollectionViewSource.Source as IEnumerable<TvProgramm>).GetEnumerator();
+                while (tvProgrammsEnumerator.MoveNext())
                 {
-                    if (qualitiesEnumerator.Current == currentTvProgramm)
+                    if (tvProgrammsEnumerator.Current == currentTvProgramm)
                     {
-                        if (qualitiesEnumerator.MoveNext())
+                        if (tvProgrammsEnumerator.MoveNext())
                         {
-                            nextTvProgramm = qualitiesEnumerator.Current;
+                            nextTvProgramm = tvProgrammsEnumerator.Current;
                         }
                         break;
                     }
@@ -273,7 +273,7 @@ namespace TelvoZo.Components
         {
             NavigationModel mainPlayer = _navigationService.NavigationModels.Where(model => model.Title == "MainPlayer").FirstOrDefault();
             MainPlayerViewModel mainPlayerViewModel = mainPlayer.RouteViewModel as MainPlayerViewModel;
-            PlayerViewModel playerViewModel = mainPlayerViewModel.CurrentVM as PlayerViewModel;
+            PlayerViewModel playerViewModel = mainPlayerViewModel.CurrentVM;
 
             if (!playerViewModel.IsFullScreenMode)
             {

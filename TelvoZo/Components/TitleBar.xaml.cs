@@ -151,7 +151,7 @@ namespace TelvoZo.Components
         private void AutoSuggestBox_SuggestionChosen(AutoSuggestBox sender, AutoSuggestBoxSuggestionChosenEventArgs args)
         {
             // clear text
-            ((AutoSuggestBox)sender).Text = string.Empty;
+            sender.Text = string.Empty;
 
             // find source
             NavigationViewWindow navigationWindow = TitleBarViewModel.Window as NavigationViewWindow;
@@ -163,20 +163,20 @@ namespace TelvoZo.Components
                 MainPlayerViewModel playerVM = navigationViewVM.CurrentVM as MainPlayerViewModel;
                 if (playerVM != null)
                 {
-                    TvChannelsViewModel playress = playerVM.PlaylistVM as TvChannelsViewModel;
+                    TvChannelsViewModel tvChannelsVM = playerVM.PlaylistVM as TvChannelsViewModel;
                     // The source is recorded before the same-channel check, so reselecting the
                     // channel that is already selected is still counted.
                     App.moduleAppMetrcia.ChannelSourceController("поиск");
 
                     // algorithm optimization
-                    if (playress.ChannelsListViewSelectedItem == args.SelectedItem as Channel)
+                    if (tvChannelsVM.ChannelsListViewSelectedItem == args.SelectedItem as Channel)
                         return;
 
 
                     // The channel is selected before scrolling, so the list scrolls to the new
                     // selection.
-                    playress.ChannelsListViewSelectedItem = args.SelectedItem as Channel;
-                    playress.ChannelsListView.ScrollIntoView(playress.ChannelsListViewSelectedItem);
+                    tvChannelsVM.ChannelsListViewSelectedItem = args.SelectedItem as Channel;
+                    tvChannelsVM.ChannelsListView.ScrollIntoView(tvChannelsVM.ChannelsListViewSelectedItem);
                 }
 
             }

@@ -27,13 +27,13 @@ namespace TelvoZo.Components
             }
         }
 
-        private Channel _сhannelsListViewSelectedItem;
+        private Channel _channelsListViewSelectedItem;
         public Channel ChannelsListViewSelectedItem
         {
-            get { return _сhannelsListViewSelectedItem; }
+            get { return _channelsListViewSelectedItem; }
             set
             {
-                _сhannelsListViewSelectedItem = value;
+                _channelsListViewSelectedItem = value;
                 OnPropertyChanged("ChannelsListViewSelectedItem");
             }
         }
