@@ -104,7 +104,7 @@ namespace TelvoZo
         {
             var currentScreen = Utils.CurrentScreen();
 
-            var window = (Window)this;
+            var window = this;
             if (window != null)
             {
                 if (Settings.Default.Width >= currentScreen.Bounds.Width)

@@ -193,7 +193,7 @@ namespace TelvoZo
                 }
                 
                 // Outside DATA events this is the channel id as text, taken from ChannelStore.
-                return paramsStore.ChannelID?.ToString() ?? null;
+                return paramsStore.ChannelID;
             }
         }
 
@@ -265,14 +265,14 @@ namespace TelvoZo
         string DVN 
         {
             get {
-                return paramsStore.DeviceName ?? null;
+                return paramsStore.DeviceName;
             }
         }
 
         string DVM
         {
             get {
-                return paramsStore.DeviceModel ?? null;
+                return paramsStore.DeviceModel;
             }
         }
     }

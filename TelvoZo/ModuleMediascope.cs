@@ -51,8 +51,7 @@ namespace TelvoZo
                         {
                             if (channelStore.ChannelTvProgramm.IsOnline) 
                             {
-                                DateTime AppDateTime = App.AppDateTime;
-                                mediascopeParams.paramsStore.FTS = Utils.DateTimeToUnixTimeStamp (AppDateTime);
+                                mediascopeParams.paramsStore.FTS = Utils.DateTimeToUnixTimeStamp (App.AppDateTime);
                             }
                             else 
                             {						
@@ -64,8 +63,7 @@ namespace TelvoZo
                         }
                         else 
                         {
-                            DateTime AppDateTime = App.AppDateTime;
-                            mediascopeParams.paramsStore.FTS = Utils.DateTimeToUnixTimeStamp (AppDateTime);
+                            mediascopeParams.paramsStore.FTS = Utils.DateTimeToUnixTimeStamp (App.AppDateTime);
                         }
                     }					
                     // The start event goes out before the heartbeat timer starts, so the first

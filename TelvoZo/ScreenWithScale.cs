@@ -17,8 +17,8 @@ namespace TelvoZo
         {
             Left = screen.WorkingArea.Left / scale;
             Top = screen.WorkingArea.Top / scale;
-            ScreenWidth = (double)screen.Bounds.Width / (double)scale;
-            ScreenHeight = (double)screen.Bounds.Height / (double)scale;
+            ScreenWidth = screen.Bounds.Width / scale;
+            ScreenHeight = screen.Bounds.Height / scale;
 
             WorkAreaWidth = screen.WorkingArea.Width / scale;
             WorkAreaHeight = screen.WorkingArea.Height / scale;

@@ -804,8 +804,7 @@ namespace TelvoZo.Components
                 // The hover track is drawn only past the played part, which is
                 // HorizontalDecreaseRect's width. Over the played part it is set to zero width.
                 if ((rectangle != null) && (MousePosition > ((Rectangle)orgRect).ActualWidth)){
-                    var x = MousePosition;
-                    rectangle.Width = x;
+                    rectangle.Width = MousePosition;
                     
                 }
                 else
@@ -933,7 +932,7 @@ namespace TelvoZo.Components
         {
             FavoritebtnIsEnabled = false;
 
-            TvChannelsViewModel TvChannelVM = (((NavigationViewWindow.DataContext as NavigationViewWindowViewModel).CurrentVM as MainPlayerViewModel).PlaylistVM as TvChannelsViewModel);
+            TvChannelsViewModel TvChannelVM = ((NavigationViewWindow.DataContext as NavigationViewWindowViewModel).CurrentVM as MainPlayerViewModel).PlaylistVM;
 
             if (CurrentChannelV4.IsFavorite == true) {
                 CurrentChannelV4.IsFavorite = false;
@@ -1030,7 +1029,7 @@ namespace TelvoZo.Components
             NewChannel.category = 15;
             App.CachedPlayList.channels.Insert(0, NewChannel);
 
-            TvChannelsViewModel TvChannelVM = (((NavigationViewWindow.DataContext as NavigationViewWindowViewModel).CurrentVM as MainPlayerViewModel).PlaylistVM as TvChannelsViewModel);
+            TvChannelsViewModel TvChannelVM = ((NavigationViewWindow.DataContext as NavigationViewWindowViewModel).CurrentVM as MainPlayerViewModel).PlaylistVM;
             TvChannelVM.InitPlaylistForFavoriteAction();
 
             TvChannelVM.ChannelsListViewSelectedItem = NewChannel;
@@ -1049,7 +1048,7 @@ namespace TelvoZo.Components
         private void RemoveFavoriteCategoryPlaylist()
         {
             MainPlayerViewModel MainPlayerVM = (((NavigationViewWindow.DataContext as NavigationViewWindowViewModel).CurrentVM as MainPlayerViewModel));
-            TvChannelsViewModel TvChannelVM = (((NavigationViewWindow.DataContext as NavigationViewWindowViewModel).CurrentVM as MainPlayerViewModel).PlaylistVM as TvChannelsViewModel);
+            TvChannelsViewModel TvChannelVM = ((NavigationViewWindow.DataContext as NavigationViewWindowViewModel).CurrentVM as MainPlayerViewModel).PlaylistVM;
 
             Channel resultChannel = App.CachedPlayList.channels.Where(ch => ch.our_id == TvChannelVM.ChannelsListViewSelectedItem.our_id && ch.category == 15).FirstOrDefault();
             App.CachedPlayList.channels.Remove(resultChannel);

@@ -257,8 +257,7 @@ namespace TelvoZo.Components
 
                         // The success notice stays up for 2000 ms before the dialog is hidden and
                         // the page changes.
-                        int delay = 2000;
-                        await Task.Delay(delay);
+                        await Task.Delay(2000);
                         notifyService.HideDialog();
                         // This goes through the setter, so it also clears the register page's
                         // Login and resets IsError.

@@ -56,7 +56,7 @@ namespace TelvoZo.Components
 
             // The saved choice is shown without running the setter, so nothing is re-applied until
             // the user picks. Only the exact names Авто, Высокое and Низкое match.
-            _qualitySelectedItem = QualityListViewItems.Where(qua => qua.fullname.Equals(Properties.Settings.Default.QualityFullname)).FirstOrDefault() as Bitrate;
+            _qualitySelectedItem = QualityListViewItems.Where(qua => qua.fullname.Equals(Properties.Settings.Default.QualityFullname)).FirstOrDefault();
 
             BackToSettingsMenuCommand = new RelayCommand(BackToSettingsMenu, obj => true);
         }

@@ -33,11 +33,11 @@ namespace TelvoZo.V4
         /// </summary>
         public TvProgramm GetCurrentTvProgramm()
         {
-            var currets = epg
+            return epg
                 .SelectMany(e => e.data, (e, tp) => new { epg = e, tp = tp })
                 .Where(c => c.tp.Timestart < App.AppDateTime && c.tp.Timestop > App.AppDateTime)
-                .Select(c => c.tp);
-            return currets.FirstOrDefault();
+                .Select(c => c.tp)
+                .FirstOrDefault();
         }
     }
 }
