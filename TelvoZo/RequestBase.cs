@@ -249,7 +249,7 @@ namespace TelvoZo
 								}
 								
 								var playerModel = viewmodel.NavigationService.NavigationModels.Where(model => model.Title == "MainPlayer").FirstOrDefault();
-								var playerViewModel = (playerModel.RouteViewModel as MainPlayerViewModel).CurrentVM as PlayerViewModel;
+								var playerViewModel = (playerModel.RouteViewModel as MainPlayerViewModel).CurrentVM;
 								// The pane and its 48-pixel margin come back only outside full
 								// screen, undoing the fade-out done before the page was shown.
 								if (playerViewModel?.IsFullScreenMode != true)
@@ -307,7 +307,7 @@ namespace TelvoZo
 								}
 								
 								var playerModel = viewmodel.NavigationService.NavigationModels.Where(model => model.Title == "MainPlayer").FirstOrDefault();
-								var playerViewModel = (playerModel.RouteViewModel as MainPlayerViewModel).CurrentVM as PlayerViewModel;
+								var playerViewModel = (playerModel.RouteViewModel as MainPlayerViewModel).CurrentVM;
 								if (playerViewModel?.IsFullScreenMode != true)
 								{
 									Utils.FadeIn(navigationViewWindow.navigationView, 100);
@@ -334,7 +334,7 @@ namespace TelvoZo
 						if (navigationViewWindow.DataContext is NavigationViewWindowViewModel viewmodel)
 						{
 							var playerModel = viewmodel.NavigationService.NavigationModels.Where(model => model.Title == "MainPlayer").FirstOrDefault();
-							var playerViewModel = (playerModel.RouteViewModel as MainPlayerViewModel).CurrentVM as PlayerViewModel;
+							var playerViewModel = (playerModel.RouteViewModel as MainPlayerViewModel).CurrentVM;
 							
 							// Stream failures show an overlay in the player rather than a page.
 							// Nothing is shown when the main player holds no PlayerViewModel.

@@ -132,7 +132,7 @@ namespace TelvoZo.Components
             // Relies on a page titled MainPlayer whose CurrentVM is a PlayerViewModel. Only the
             // main window's service registers that page.
             var mainPlayerVM = NavigationModels.Where(model => model.Title == "MainPlayer").FirstOrDefault().RouteViewModel as MainPlayerViewModel;
-            var playerVM = mainPlayerVM.CurrentVM as PlayerViewModel;
+            var playerVM = mainPlayerVM.CurrentVM;
             // Without a player yet, or while the stream error panel is visible, playback is left
             // untouched.
             if(playerVM == null || playerVM.ErrorStreamContainerVisibility == Visibility.Visible) return;
@@ -153,7 +153,7 @@ namespace TelvoZo.Components
 
                 .Cast<System.Windows.Window>().Where(window => window is NavigationViewWindow).FirstOrDefault();
 
-                var playerVM = mainPlayerVM.CurrentVM as PlayerViewModel;
+                var playerVM = mainPlayerVM.CurrentVM;
                 if (playerVM != null)
                 {
                     // In full-screen mode neither the search box nor the playback state is

@@ -239,7 +239,7 @@ namespace TelvoZo.Components
 
                         NavigationViewWindowViewModel navigationViewWindowVM = navigationViewWindow.DataContext as NavigationViewWindowViewModel;
                         MainPlayerViewModel mainPlayerVM = navigationViewWindowVM.NavigationService.NavigationModels.Where((NavigationModel model) => model.Title == "MainPlayer").FirstOrDefault().RouteViewModel as MainPlayerViewModel;
-                        TvChannelsViewModel tvChannelsVM = mainPlayerVM.PlaylistVM as TvChannelsViewModel;
+                        TvChannelsViewModel tvChannelsVM = mainPlayerVM.PlaylistVM;
                         // UpdatePlaylist runs only once App.CachedPlayList is set; the loop checks
                         // again every 200 ms until then.
                         while (App.CachedPlayList == null)

@@ -153,7 +153,7 @@ namespace TelvoZo.Components
                     Properties.Settings.Default.Save();
                     MainPlayerViewModel mainPlayerViewModel = (((((navigationViewWindow.DataContext as NavigationViewWindowViewModel).NavigationService.NavigationModels.Where(model => model.Title == "MainPlayer"))
                                                          .FirstOrDefault()).RouteViewModel as MainPlayerViewModel));
-                    TvChannelsViewModel tvvm = mainPlayerViewModel.PlaylistVM as TvChannelsViewModel;
+                    TvChannelsViewModel tvvm = mainPlayerViewModel.PlaylistVM;
                     // Polls every 200 ms until the cached playlist is set, with no upper bound on
                     // the wait.
                     while (App.CachedPlayList == null)

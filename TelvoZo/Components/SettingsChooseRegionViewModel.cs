@@ -175,7 +175,7 @@ namespace TelvoZo.Components
                 // Finds the main player by its "MainPlayer" navigation title. The playlist is
                 // rebuilt first, so that ReChangeChannel then works on the new list.
                 var mainPlayer = ((navigationViewWindow.DataContext as NavigationViewWindowViewModel).NavigationService.NavigationModels.Where(model => model.Title == "MainPlayer").FirstOrDefault().RouteViewModel as MainPlayerViewModel);
-                var tvChannelsVM = mainPlayer.PlaylistVM as TvChannelsViewModel;
+                var tvChannelsVM = mainPlayer.PlaylistVM;
                 tvChannelsVM.UpdatePlaylist();
 
                 tvChannelsVM.ReChangeChannel();

@@ -223,7 +223,7 @@ namespace TelvoZo.Components
                 NavigationViewWindowViewModel mainVM = (navigationViewWindow.DataContext as NavigationViewWindowViewModel);
                 NavigationModel nm = mainVM.NavigationService.NavigationModels.Where(model => model.Title == "MainPlayer").FirstOrDefault();
                 MainPlayerViewModel mwm = nm.RouteViewModel as MainPlayerViewModel;
-                TvChannelsViewModel tvVM = mwm.PlaylistVM as TvChannelsViewModel;
+                TvChannelsViewModel tvVM = mwm.PlaylistVM;
                 tvVM.UpdatePlaylist();
             }));
         }

@@ -77,7 +77,7 @@ namespace TelvoZo.Components
             {
                 NavigationModel nm = mainVM.NavigationService.NavigationModels.Where(model => model.Title == "MainPlayer").FirstOrDefault();
                 MainPlayerViewModel mVM = nm.RouteViewModel as MainPlayerViewModel;
-                PlayerViewModel playerVM = mVM.CurrentVM as PlayerViewModel;
+                PlayerViewModel playerVM = mVM.CurrentVM;
                 playerVM.Quality("UpdateFromSettings");
 
                 App.moduleAppMetrcia.SendSettings("качество", QualitySelectedItem.fullname);

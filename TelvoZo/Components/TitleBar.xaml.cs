@@ -163,7 +163,7 @@ namespace TelvoZo.Components
                 MainPlayerViewModel playerVM = navigationViewVM.CurrentVM as MainPlayerViewModel;
                 if (playerVM != null)
                 {
-                    TvChannelsViewModel tvChannelsVM = playerVM.PlaylistVM as TvChannelsViewModel;
+                    TvChannelsViewModel tvChannelsVM = playerVM.PlaylistVM;
                     // The source is recorded before the same-channel check, so reselecting the
                     // channel that is already selected is still counted.
                     App.moduleAppMetrcia.ChannelSourceController("поиск");
