@@ -508,8 +508,7 @@ namespace TelvoZo
                     else
                     {
                         // The server's message is shown as is.
-                        string messageToTranslate = response.message.ToString();
-                        loginError.Text = messageToTranslate;
+                        loginError.Text = response.message.ToString();
                         sender.IsSecondaryButtonEnabled = false;
                     }
                 }
@@ -607,9 +606,9 @@ namespace TelvoZo
             simpleStackPanel.Spacing = 12;
             simpleStackPanel.Orientation = Orientation.Vertical;
 
-            var uncheckableBoxPanel = new StackPanel();
-            uncheckableBoxPanel.Orientation = Orientation.Horizontal;
-            uncheckableBoxPanel.Children.Add(new TextBlock()
+            var loginLinkPanel = new StackPanel();
+            loginLinkPanel.Orientation = Orientation.Horizontal;
+            loginLinkPanel.Children.Add(new TextBlock()
             {
                 Text = "Уже регистрировались? "
             });
@@ -620,27 +619,27 @@ namespace TelvoZo
                 Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#00D700")),
                 Cursor = Cursors.Hand
             };
-            uncheckableBoxPanel.Children.Add(link);
+            loginLinkPanel.Children.Add(link);
             link.PreviewMouseLeftButtonDown += BackToLogin_PreviewMouseLeftButtonDown;
-            simpleStackPanel.Children.Add(uncheckableBoxPanel);
+            simpleStackPanel.Children.Add(loginLinkPanel);
 
-            var dontHasAccountAreNoPaymentPanel = new StackPanel();
-            dontHasAccountAreNoPaymentPanel.Orientation = Orientation.Horizontal;
+            var noAccountPanel = new StackPanel();
+            noAccountPanel.Orientation = Orientation.Horizontal;
             var noAccountText = new TextBlock()
             {
                 Text = "Нет аккаунта? "
             };
-            dontHasAccountAreNoPaymentPanel.Children.Add(noAccountText);
-            var tBlock = new TextBlock()
+            noAccountPanel.Children.Add(noAccountText);
+            var registerLink = new TextBlock()
             {
                 Text = "Зарегистрироваться",
                 Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#00D700")),
                 TextDecorations = TextDecorations.Underline,
                 Cursor = Cursors.Hand
             };
-            tBlock.PreviewMouseLeftButtonDown += ClickRegistered_PreviewMouseLeftButtonDown;
-            dontHasAccountAreNoPaymentPanel.Children.Add(tBlock);
-            simpleStackPanel.Children.Add(dontHasAccountAreNoPaymentPanel);
+            registerLink.PreviewMouseLeftButtonDown += ClickRegistered_PreviewMouseLeftButtonDown;
+            noAccountPanel.Children.Add(registerLink);
+            simpleStackPanel.Children.Add(noAccountPanel);
 
             contentDialog.Content = simpleStackPanel;
             contentDialog.SecondaryButtonText = "Закрыть";

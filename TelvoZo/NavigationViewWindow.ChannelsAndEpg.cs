@@ -79,7 +79,7 @@ namespace TelvoZo
                 () =>
                 {
                     MainPlayerViewModel playerViewModel = (((base.DataContext as NavigationViewWindowViewModel).NavigationService.NavigationModels.FirstOrDefault(model => model.Title == "MainPlayer")).RouteViewModel as MainPlayerViewModel);
-                    PlayerViewModel currentPlayer = playerViewModel.CurrentVM as PlayerViewModel;
+                    PlayerViewModel currentPlayer = playerViewModel.CurrentVM;
                     currentPlayer.ErrorStreamContainerVisibility = Visibility.Collapsed;
                 }
             );
@@ -97,7 +97,7 @@ namespace TelvoZo
                     {
                         var playerNavigationModel = vm.NavigationService.NavigationModels.Where(model => model.Title == "MainPlayer").FirstOrDefault();
                         MainPlayerViewModel mainPlayerVM = (playerNavigationModel.RouteViewModel as MainPlayerViewModel);
-                        PlayerViewModel playerVM = mainPlayerVM.CurrentVM as PlayerViewModel;
+                        PlayerViewModel playerVM = mainPlayerVM.CurrentVM;
                         if (playerVM != null)
                         {
                             // The overlay button records "канал" as the subscription source and
@@ -175,7 +175,7 @@ namespace TelvoZo
                                     if (App.PlaylistError) return;
 
                                     MainPlayerViewModel playerVM = (viewmodel.NavigationService.NavigationModels.Where(model => model.Title == "MainPlayer").FirstOrDefault().RouteViewModel as MainPlayerViewModel);
-                                    PlayerViewModel currentPlayerViewModel = playerVM.CurrentVM as PlayerViewModel;
+                                    PlayerViewModel currentPlayerViewModel = playerVM.CurrentVM;
                                     if (!currentPlayerViewModel.IsFullScreenMode)
                                     {
                                         Utils.FadeIn(this.navigationView, 100);
@@ -242,7 +242,7 @@ namespace TelvoZo
                 SetPlayerProgressRingVisibility(Visibility.Visible);
 
                 // Очищаем плеер
-                if (!String.Format("about:blank", Array.Empty<object>()).Equals(this.webView.Source.ToString()))
+                if (!"about:blank".Equals(this.webView.Source.ToString()))
                 {
                     this.webView.CoreWebView2.NavigateToString(Properties.Resources.index_html);
                 }
@@ -704,9 +704,9 @@ namespace TelvoZo
                             // selection is moved back to the current channel.
                             this.dontHandleChannel = true;
                             this.tvProgrammListView.SelectedItem = null;
-                            ((this as NavigationViewWindow).DataContext as NavigationViewWindowViewModel).SelectedItem = this.CurrentChannelV4;
+                            (this.DataContext as NavigationViewWindowViewModel).SelectedItem = this.CurrentChannelV4;
 
-                            this.mainGrid.Children.Remove(Utils.FindVisualChild<ExceptionGrid>(this as NavigationViewWindow));
+                            this.mainGrid.Children.Remove(Utils.FindVisualChild<ExceptionGrid>(this));
                             this.dontHandleChannel = false;
                         }).Result;
                         this.ExceptionGridController_MouseMoveEvents(exceptionGrid);

@@ -24,7 +24,7 @@ namespace TelvoZo
 {
     public partial class NavigationViewWindow : Window
     {
-        #region userpresccedevents
+        #region UserInputEvents
         /// <summary>
         /// Each wheel notch moves the saved volume by exactly one, whatever the size of Delta. The
         /// volume stays within 0..100; at a limit, or with Delta 0, only the volume text is shown
@@ -143,7 +143,7 @@ namespace TelvoZo
             // "MainPlayer" model whose current VM is a PlayerViewModel. Otherwise the casts throw
             // and the container below is not faded in.
             if (!((((base.DataContext as NavigationViewWindowViewModel).NavigationService.NavigationModels.Where((NavigationModel model) => model.Title == "MainPlayer")
-                .FirstOrDefault()).RouteViewModel as MainPlayerViewModel).CurrentVM as PlayerViewModel).IsFullScreenMode) {
+                .FirstOrDefault()).RouteViewModel as MainPlayerViewModel).CurrentVM).IsFullScreenMode) {
                 Utils.FadeIn(navigationView, 200);
             }
 
@@ -155,7 +155,7 @@ namespace TelvoZo
             var epgElement = navigationView.SelectedItem as ModernWpf.Controls.NavigationViewItem;
             // Only a Tag holding a boxed Int32 of 9999 is deselected; a string Tag "9999" is left
             // selected.
-            if (epgElement != null && ((FrameworkElement)epgElement).Tag is Int32 && Int32.Parse(((FrameworkElement)epgElement).Tag.ToString()) == 9999)
+            if (epgElement != null && epgElement.Tag is Int32 && Int32.Parse(epgElement.Tag.ToString()) == 9999)
                 epgElement.IsSelected = false;
         }
 
@@ -580,7 +580,7 @@ namespace TelvoZo
                 email.Name = "email";
                 // Sign-in enabling follows only the field edited last. Typing an email and then
                 // clearing the password disables it.
-                email.TextChanged += (object cx, TextChangedEventArgs cy) =>
+                email.TextChanged += (object emailSender, TextChangedEventArgs args) =>
                 {
                     if (email.Text.Length > 0)
                     {
@@ -590,7 +590,7 @@ namespace TelvoZo
                     {
                         loginDialog.IsSecondaryButtonEnabled = false;
                     }
-                    (System.Windows.LogicalTreeHelper.FindLogicalNode(((TextBox)cx).Parent as ModernWpf.Controls.SimpleStackPanel, "loginError") as TextBlock).Text = null;
+                    (System.Windows.LogicalTreeHelper.FindLogicalNode(((TextBox)emailSender).Parent as ModernWpf.Controls.SimpleStackPanel, "loginError") as TextBlock).Text = null;
                 };
                 email.Loaded += (object obj, RoutedEventArgs rea) =>
                 {
@@ -601,7 +601,7 @@ namespace TelvoZo
 
                 PasswordBox password = new PasswordBox();
                 var brush = password.BorderBrush;
-                password.PasswordChanged += (object @do, RoutedEventArgs ex) =>
+                password.PasswordChanged += (object passwordSender, RoutedEventArgs args) =>
                 {
                     if (password.Password.Length > 0)
                     {
@@ -611,8 +611,7 @@ namespace TelvoZo
                     {
                         loginDialog.IsSecondaryButtonEnabled = false;
                     }
-                    var c = (Color)System.Windows.Media.ColorConverter.ConvertFromString("#99FFFFFF");
-                    password.BorderBrush = new SolidColorBrush(c);
+                    password.BorderBrush = new SolidColorBrush((Color)System.Windows.Media.ColorConverter.ConvertFromString("#99FFFFFF"));
 
                     ModernWpf.Controls.Primitives.PasswordBoxHelper.SetPasswordRevealMode(password, ModernWpf.Controls.PasswordRevealMode.Peek);
 
@@ -624,9 +623,9 @@ namespace TelvoZo
 
                 var registeredTxt = new StackPanel();
                 registeredTxt.Orientation = Orientation.Horizontal;
-                var deleteMe = new TextBlock();
-                deleteMe.Text = "Нет аккаунта? ";
-                registeredTxt.Children.Add(deleteMe);
+                var noAccountText = new TextBlock();
+                noAccountText.Text = "Нет аккаунта? ";
+                registeredTxt.Children.Add(noAccountText);
                 var registered = new TextBlock();
                 registered.Text = "Зарегистрироваться";
                 registered.Foreground = new SolidColorBrush((Color)System.Windows.Media.ColorConverter.ConvertFromString("#00D700"));
@@ -653,9 +652,9 @@ namespace TelvoZo
 
                 cp.Children.Add(lbl);
 
-                var gr44 = new Grid();
-                gr44.Children.Add(cp);
-                gr44.Children.Add(new ModernWpf.Controls.ProgressRing()
+                var dialogGrid = new Grid();
+                dialogGrid.Children.Add(cp);
+                dialogGrid.Children.Add(new ModernWpf.Controls.ProgressRing()
                 {
                     HorizontalAlignment = HorizontalAlignment.Center,
                     VerticalAlignment = VerticalAlignment.Center,
@@ -663,7 +662,7 @@ namespace TelvoZo
                     IsActive = false
                 });
 
-                loginDialog.Content = gr44;
+                loginDialog.Content = dialogGrid;
                 loginDialog.PrimaryButtonText = "Отмена";
                 loginDialog.SecondaryButtonText = "Войти";
                 loginDialog.IsSecondaryButtonEnabled = false;
@@ -718,9 +717,9 @@ namespace TelvoZo
 
                 cp.Children.Add(lbl);
 
-                var gr44 = new Grid();
-                gr44.Children.Add(cp);
-                gr44.Children.Add(new ModernWpf.Controls.ProgressRing()
+                var dialogGrid = new Grid();
+                dialogGrid.Children.Add(cp);
+                dialogGrid.Children.Add(new ModernWpf.Controls.ProgressRing()
                 {
                     HorizontalAlignment = HorizontalAlignment.Center,
                     VerticalAlignment = VerticalAlignment.Center,
@@ -728,7 +727,7 @@ namespace TelvoZo
                     IsActive = false
                 });
 
-                loginDialog.Content = gr44;
+                loginDialog.Content = dialogGrid;
                 loginDialog.SecondaryButtonText = "Закрыть";
                 loginDialog.Closed += ContentDialog_Closed;
                 loginDialog.Owner = this;

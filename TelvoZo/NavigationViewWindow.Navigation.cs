@@ -201,7 +201,7 @@ namespace TelvoZo
                 }
             };
 
-            FrameworkElement rootGrid = (FrameworkElement)((Control)navigationView).Template.FindName("RootGrid", navigationView);
+            FrameworkElement rootGrid = (FrameworkElement)navigationView.Template.FindName("RootGrid", navigationView);
 
             ScrollViewer MenuItemsScrollViewer = (ScrollViewer)rootGrid.FindName("MenuItemsScrollViewer");
             ScrollViewer FooterItemsScrollViewer = (ScrollViewer)rootGrid.FindName("FooterItemsScrollViewer");
@@ -377,7 +377,7 @@ namespace TelvoZo
 
         private List<TelvoZo.V4.Channel> GetVisibleChannelsList()
         {
-            var vm = ((this.DataContext as NavigationViewWindowViewModel).NavigationService.NavigationModels.Where(model => model.Title == "MainPlayer").FirstOrDefault().RouteViewModel as MainPlayerViewModel).PlaylistVM as TvChannelsViewModel;
+            var vm = ((this.DataContext as NavigationViewWindowViewModel).NavigationService.NavigationModels.Where(model => model.Title == "MainPlayer").FirstOrDefault().RouteViewModel as MainPlayerViewModel).PlaylistVM;
 
             if (App.CachedPlayList == null)
                 return new List<TelvoZo.V4.Channel>();
@@ -390,10 +390,10 @@ namespace TelvoZo
 
             var scrollViewer = Utils.FindVisualChild<ScrollViewer>(vm.ChannelsListView);
 
-            double scrollableHeight = scrollViewer.ExtentHeight / vm.ChannelsListView.Items.Count;
+            double itemHeight = scrollViewer.ExtentHeight / vm.ChannelsListView.Items.Count;
 
-            var firstVisibleIndex = Math.Round(scrollViewer.VerticalOffset / scrollableHeight);
-            var visibleItemCount = Math.Round(scrollViewer.ViewportHeight / scrollableHeight);
+            var firstVisibleIndex = Math.Round(scrollViewer.VerticalOffset / itemHeight);
+            var visibleItemCount = Math.Round(scrollViewer.ViewportHeight / itemHeight);
             var count = firstVisibleIndex + visibleItemCount + 1 < vm.ChannelsListView.Items.Count ? visibleItemCount + 1 : vm.ChannelsListView.Items.Count - firstVisibleIndex;
             count = count < 0 ? 0 : count;
 
@@ -491,7 +491,7 @@ namespace TelvoZo
             if ((Application.Current as App).IsPlayerActive() == false)
             {
                 MainPlayerViewModel vm = (this.DataContext as NavigationViewWindowViewModel).NavigationService.NavigationModels.Where(model => model.Title == "MainPlayer").FirstOrDefault().RouteViewModel as MainPlayerViewModel;
-                var playerViewModel = vm.CurrentVM as PlayerViewModel;
+                var playerViewModel = vm.CurrentVM;
 
                 // ExecuteScriptAsync returns the JSON text of the result, and bool.Parse reads
                 // "true" or "false" here.

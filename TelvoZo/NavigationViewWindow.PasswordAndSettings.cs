@@ -64,8 +64,7 @@ namespace TelvoZo
             Utils.AnimateBlur(simpleStackPanel, 5);
 
             var prgrssRing = LogicalTreeHelper.FindLogicalNode(sender, "prgrssRing") as ModernWpf.Controls.ProgressRing;
-            var style = FindResource("MyProgressRing") as Style;
-            prgrssRing.Style = style;
+            prgrssRing.Style = FindResource("MyProgressRing") as Style;
             prgrssRing.IsActive = true;
 
             var oldPassword = LogicalTreeHelper.FindLogicalNode(sender, "oldPassword") as System.Windows.Controls.PasswordBox;
@@ -166,8 +165,7 @@ namespace TelvoZo
             Utils.AnimateBlur(simpleStackPanel, 5);
 
             var prgrssRing = LogicalTreeHelper.FindLogicalNode(sender, "prgrssRing") as ModernWpf.Controls.ProgressRing;
-            var style = FindResource("MyProgressRing") as Style;
-            prgrssRing.Style = style;
+            prgrssRing.Style = FindResource("MyProgressRing") as Style;
             prgrssRing.IsActive = true;
 
             var email = LogicalTreeHelper.FindLogicalNode(sender, "email") as System.Windows.Controls.TextBox;
@@ -246,7 +244,7 @@ namespace TelvoZo
             contentDialogParrent.Hide();
 
             var contentDialog = new ContentDialog();
-            ThemeManager.SetRequestedTheme((FrameworkElement)contentDialog, ElementTheme.Dark);
+            ThemeManager.SetRequestedTheme(contentDialog, ElementTheme.Dark);
             contentDialog.Title = "Регистрация";
 
             // These Name values are what FindLogicalNode looks up, e.g. "loginError" in the change
@@ -259,8 +257,8 @@ namespace TelvoZo
 
             var email = new System.Windows.Controls.TextBox();
             email.Name = "email";
-            email.TextChanged += (object ex, System.Windows.Controls.TextChangedEventArgs id) => {
-                var loginError = LogicalTreeHelper.FindLogicalNode((SimpleStackPanel)((System.Windows.Controls.TextBox)ex).Parent, "loginError") as System.Windows.Controls.TextBlock;
+            email.TextChanged += (object emailSender, System.Windows.Controls.TextChangedEventArgs args) => {
+                var loginError = LogicalTreeHelper.FindLogicalNode((SimpleStackPanel)((System.Windows.Controls.TextBox)emailSender).Parent, "loginError") as System.Windows.Controls.TextBlock;
                 loginError.Text = null;
                 contentDialog.IsSecondaryButtonEnabled = true;
             };
@@ -272,8 +270,8 @@ namespace TelvoZo
             simpleStackPanel.Children.Add(email);
 
             var password = new System.Windows.Controls.PasswordBox();
-            password.PasswordChanged += (object @if, RoutedEventArgs @in) => {
-                System.Windows.Controls.PasswordBox pswBox = (System.Windows.Controls.PasswordBox)@if;
+            password.PasswordChanged += (object passwordSender, RoutedEventArgs args) => {
+                System.Windows.Controls.PasswordBox pswBox = (System.Windows.Controls.PasswordBox)passwordSender;
                 ModernWpf.Controls.Primitives.PasswordBoxHelper.SetPasswordRevealMode(pswBox, PasswordRevealMode.Peek);
                 var loginError = LogicalTreeHelper.FindLogicalNode((SimpleStackPanel)pswBox.Parent, "loginError") as System.Windows.Controls.TextBlock;
                 loginError.Text = null;
@@ -284,8 +282,8 @@ namespace TelvoZo
             simpleStackPanel.Children.Add(password);
 
             var passwordConfim = new System.Windows.Controls.PasswordBox();
-            passwordConfim.PasswordChanged += (object @is, RoutedEventArgs on) => {
-                System.Windows.Controls.PasswordBox pswBox = (System.Windows.Controls.PasswordBox)@is;
+            passwordConfim.PasswordChanged += (object confirmSender, RoutedEventArgs args) => {
+                System.Windows.Controls.PasswordBox pswBox = (System.Windows.Controls.PasswordBox)confirmSender;
                 ModernWpf.Controls.Primitives.PasswordBoxHelper.SetPasswordRevealMode(pswBox, PasswordRevealMode.Peek);
                 var loginError = LogicalTreeHelper.FindLogicalNode((SimpleStackPanel)pswBox.Parent, "loginError") as System.Windows.Controls.TextBlock;
                 loginError.Text = null;
@@ -302,18 +300,18 @@ namespace TelvoZo
             checkboxAgreed.Width = 30;
 
             var checkbox = new System.Windows.Controls.CheckBox();
-            checkbox.Click += (object @or, RoutedEventArgs pt) => {
+            checkbox.Click += (object checkboxSender, RoutedEventArgs args) => {
                 
-                System.Windows.Controls.CheckBox isCheked = (System.Windows.Controls.CheckBox)@or;
+                System.Windows.Controls.CheckBox clickedCheckBox = (System.Windows.Controls.CheckBox)checkboxSender;
                 
                 // This climbs five parents: Grid, horizontal StackPanel, simpleStackPanel, the
                 // content Grid, then the ContentDialog. Any change to this nesting breaks the
                 // cast.
-                var cd = (ContentDialog)((FrameworkElement)((FrameworkElement)((FrameworkElement)((FrameworkElement)isCheked.Parent).Parent).Parent).Parent).Parent;
+                var cd = (ContentDialog)((FrameworkElement)((FrameworkElement)((FrameworkElement)((FrameworkElement)clickedCheckBox.Parent).Parent).Parent).Parent).Parent;
                 
                 // The register button follows the checkbox. The box is not three-state, so
                 // IsChecked is never null here.
-                if (isCheked.IsChecked.Value)
+                if (clickedCheckBox.IsChecked.Value)
                 {
                     cd.IsSecondaryButtonEnabled = true;
                 } else
@@ -374,10 +372,10 @@ namespace TelvoZo
             simpleStackPanel.Children.Add(loginErrorBlock);
             
             // Progress ring
-            var stackPanelDialogContent = new ModernWpf.Controls.ProgressRing { HorizontalAlignment = System.Windows.HorizontalAlignment.Center, VerticalAlignment = System.Windows.VerticalAlignment.Center, Name = "prgrssRing", IsActive = false };
+            var progressRing = new ModernWpf.Controls.ProgressRing { HorizontalAlignment = System.Windows.HorizontalAlignment.Center, VerticalAlignment = System.Windows.VerticalAlignment.Center, Name = "prgrssRing", IsActive = false };
             var contenGridDialog = new System.Windows.Controls.Grid();
             contenGridDialog.Children.Add(simpleStackPanel);
-            contenGridDialog.Children.Add(stackPanelDialogContent);
+            contenGridDialog.Children.Add(progressRing);
             contentDialog.Content = contenGridDialog;
 
             // The primary button cancels, and the secondary one registers and is the default. The

@@ -30,7 +30,7 @@ namespace TelvoZo
             var viewModel = (DataContext as NavigationViewWindowViewModel).NavigationService.NavigationModels.Where(model => model.Title == "MainPlayer").FirstOrDefault().RouteViewModel as MainPlayerViewModel;
             if (viewModel != null)
             {
-                var vm = viewModel.CurrentVM as PlayerViewModel;
+                var vm = viewModel.CurrentVM;
                 if (vm != null)
                 {
                     vm.IsPlayerProgressRingVisibility = visibility;
@@ -43,7 +43,7 @@ namespace TelvoZo
             var viewModel = (DataContext as NavigationViewWindowViewModel).NavigationService.NavigationModels.Where(model => model.Title == "MainPlayer").FirstOrDefault().RouteViewModel as MainPlayerViewModel;
             if (viewModel != null)
             {
-                var vm = viewModel.CurrentVM as PlayerViewModel;
+                var vm = viewModel.CurrentVM;
                 if (vm != null)
                 {
                     vm.IsPaused = status;
@@ -57,7 +57,7 @@ namespace TelvoZo
             var viewModel = (DataContext as NavigationViewWindowViewModel).CurrentVM as MainPlayerViewModel;
             if (viewModel != null)
             {
-                var vm = viewModel.CurrentVM as PlayerViewModel;
+                var vm = viewModel.CurrentVM;
                 if (vm != null)
                 {
                     // The fullscreen controls stay hidden while the playlist is open, and
@@ -73,7 +73,7 @@ namespace TelvoZo
             var viewModel = (DataContext as NavigationViewWindowViewModel).CurrentVM as MainPlayerViewModel;
             if (viewModel != null)
             {
-                var vm = viewModel.CurrentVM as PlayerViewModel;
+                var vm = viewModel.CurrentVM;
                 if (vm != null)
                 {
                     vm.IsFullScreenModeControlsVisbile = Visibility.Visible;
@@ -87,7 +87,7 @@ namespace TelvoZo
             var viewModel = (DataContext as NavigationViewWindowViewModel).CurrentVM as MainPlayerViewModel;
             if (viewModel != null)
             {
-                var vm = viewModel.CurrentVM as PlayerViewModel;
+                var vm = viewModel.CurrentVM;
                 if (vm != null)
                 {
                     if (vm.IsVolumeContainerVisibility != Visibility.Visible)
@@ -104,7 +104,7 @@ namespace TelvoZo
             var viewModel = (DataContext as NavigationViewWindowViewModel).CurrentVM as MainPlayerViewModel;
             if (viewModel != null)
             {
-                var vm = viewModel.CurrentVM as PlayerViewModel;
+                var vm = viewModel.CurrentVM;
                 if (vm != null)
                 {
                     vm.Bitrates = bitrates;
@@ -142,14 +142,14 @@ namespace TelvoZo
         private Grid noInternetGrid;
 
         /// <summary>
-        /// Offline: the no-internet overlay of ado(). Online: that overlay goes if it is shown.
+        /// Offline: the no-internet overlay of ShowNoInternetGrid(). Online: that overlay goes if it is shown.
         /// No dialog is closed.
         /// </summary>
         private void NEW_VideoWating_InternetConnect()
         {
             if (!Utils.IsInternetAvailable)
             {
-                ado();
+                ShowNoInternetGrid();
             }
             else if (noInternetGrid != null)
             {
@@ -158,7 +158,7 @@ namespace TelvoZo
             }
         }
 
-        private async void ado()
+        private async void ShowNoInternetGrid()
         {
             App.moduleAppMetrcia.SendToDev_Source = "список каналов";
             Grid noVideoGrid = Utils.NEW_ShowEthernetGrid(async () =>
@@ -174,10 +174,10 @@ namespace TelvoZo
             noVideoGrid.MouseMove += BackgroundButton_MouseMove;
             // An existing ExceptionGrid is removed before the new overlay is added, so only one
             // overlay is shown at a time.
-            var container_sec = Utils.FindVisualChild<ExceptionGrid>(this);
-            if (container_sec != null)
+            var existingExceptionGrid = Utils.FindVisualChild<ExceptionGrid>(this);
+            if (existingExceptionGrid != null)
             {
-                mainGrid.Children.Remove(container_sec);                
+                mainGrid.Children.Remove(existingExceptionGrid);                
             }
 
             mainGrid.Children.Add(noVideoGrid);
@@ -213,8 +213,7 @@ namespace TelvoZo
             }
 
             // Runs after every close, whatever the result.
-            var c = (Color)ColorConverter.ConvertFromString("#00D700");
-            ThemeManager.Current.AccentColor = c;
+            ThemeManager.Current.AccentColor = (Color)ColorConverter.ConvertFromString("#00D700");
         }
 
         private void navigationView_MouseEnter(object sender, MouseEventArgs e)

@@ -75,8 +75,8 @@ namespace TelvoZo
             var resp = e.TryGetWebMessageAsString();
             if (resp.Equals("HLS MANIFEST PARSED"))
             {
-                var mncontext = (DataContext as NavigationViewWindowViewModel).NavigationService.NavigationModels.Where(model => model.Title == "MainPlayer").FirstOrDefault().RouteViewModel as MainPlayerViewModel;
-                var playerviewmodel = mncontext.CurrentVM as PlayerViewModel;
+                var mainPlayerViewModel = (DataContext as NavigationViewWindowViewModel).NavigationService.NavigationModels.Where(model => model.Title == "MainPlayer").FirstOrDefault().RouteViewModel as MainPlayerViewModel;
+                var playerviewmodel = mainPlayerViewModel.CurrentVM;
                 // Проверка наличия субтитров у канала
                 if (int.Parse(await webView.CoreWebView2.ExecuteScriptAsync("hls.subtitleTracks.length")) > 0)
                 {
@@ -168,8 +168,7 @@ namespace TelvoZo
                         {
                             App.notificationService.HideDialog();
 
-                            var datacontext1 = this.DataContext;
-                            var viewmodel = datacontext1 as NavigationViewWindowViewModel;
+                            var viewmodel = this.DataContext as NavigationViewWindowViewModel;
 
                             if (viewmodel != null)
                             {
@@ -203,7 +202,7 @@ namespace TelvoZo
 
                                     var playerModel = viewmodel.NavigationService.NavigationModels.Where(model => model.Title == "MainPlayer").FirstOrDefault();
 
-                                    var playerViewModel = ((MainPlayerViewModel)playerModel.RouteViewModel).CurrentVM as PlayerViewModel;
+                                    var playerViewModel = ((MainPlayerViewModel)playerModel.RouteViewModel).CurrentVM;
 
                                     if (!playerViewModel.IsFullScreenMode)
                                     {
@@ -234,7 +233,7 @@ namespace TelvoZo
                         var mainPlayerViewModel = viewmodel.CurrentVM as MainPlayerViewModel;
                         if (mainPlayerViewModel != null)
                         {
-                            var playerViewModel = mainPlayerViewModel.CurrentVM as PlayerViewModel;
+                            var playerViewModel = mainPlayerViewModel.CurrentVM;
                             if (playerViewModel != null)
                             {
                                 var previousTitleBarMode = TitleBar.TitleBarMode;
@@ -395,7 +394,7 @@ namespace TelvoZo
                 var viewmodel = datacontext as NavigationViewWindowViewModel;
                 var playerModel = viewmodel.NavigationService.NavigationModels.Where(model => model.Title == "MainPlayer").FirstOrDefault();
                 var playerViewModel = playerModel.RouteViewModel as MainPlayerViewModel;
-                var tvChannelsViewModel = playerViewModel.PlaylistVM as TvChannelsViewModel;
+                var tvChannelsViewModel = playerViewModel.PlaylistVM;
 
                 while (App.CachedPlayList == null)
                 {
@@ -508,18 +507,18 @@ namespace TelvoZo
             moduleMediascope.SendStartData(true);
             webView.Visibility = Visibility.Visible;
 
-            DispatcherTimer test = new DispatcherTimer();
-            if (test != null)
+            DispatcherTimer adPipExitTimer = new DispatcherTimer();
+            if (adPipExitTimer != null)
             {
-                test.Stop();
-                test.Interval = TimeSpan.FromMilliseconds(200);
-                test.Start();
-                test.Tick += (sender, e) =>
+                adPipExitTimer.Stop();
+                adPipExitTimer.Interval = TimeSpan.FromMilliseconds(200);
+                adPipExitTimer.Start();
+                adPipExitTimer.Tick += (sender, e) =>
                 {
                     // Runs only while the ad is shown; each started ad has a timer of its own.
                     if (moduleAd.adActive == null)
                     {
-                        test.Stop();
+                        adPipExitTimer.Stop();
                         return;
                     }
                     if (Settings.Default.TopMost)
