@@ -17,7 +17,7 @@ namespace TelvoZo
     /// </summary>
     public class ModuleAdTest
     {
-        public V4.Config Ads = App.Config;
+        public V4.Config Config = App.Config;
 
         public bool CanPlayAds = false;
         public bool dontHandleChannel = false;
@@ -116,14 +116,14 @@ namespace TelvoZo
         }
         private void GetAdsIncludeModule(string target)
         {			
-            if (Ads.ads != null)
+            if (Config.ads != null)
             {				
                 if (Utils.IsInternetAvailable)
                 {					
                     string exceptionMessage = null;
                     // Ads are grouped by distinct sort value. Groups with no matching ads are
                     // never added, so each key holds at least one ad.
-                    var sorts = Ads.ads.Select(ad => ad.sort).Distinct().ToList();
+                    var sorts = Config.ads.Select(ad => ad.sort).Distinct().ToList();
                     Dictionary<int, Ad[]> dictionary = new Dictionary<int, Ad[]>();
 
                     for (int i = 0; i < sorts.Count; i++)
@@ -132,12 +132,12 @@ namespace TelvoZo
                         {
                             if (target == "target")
                             {
-                                var ads = Ads.ads.FindAll(adPredicate => adPredicate.sort == sorts[i] && adPredicate.channels.Count > 0 && adPredicate.channels.Contains(channelStore.ChannelID));
+                                var ads = Config.ads.FindAll(adPredicate => adPredicate.sort == sorts[i] && adPredicate.channels.Count > 0 && adPredicate.channels.Contains(channelStore.ChannelID));
                                 AddAdsToDictionary(dictionary, sorts[i], ads);
                             }
                             else if (target == "not_target")
                             {
-                                var ads = Ads.ads.FindAll(adPredicate => adPredicate.sort == sorts[i] && adPredicate.channels.Count == 0);
+                                var ads = Config.ads.FindAll(adPredicate => adPredicate.sort == sorts[i] && adPredicate.channels.Count == 0);
                                 AddAdsToDictionary(dictionary, sorts[i], ads);
                             }
                         }
@@ -162,11 +162,11 @@ namespace TelvoZo
                         }
                         // sort is an index into sorts, not a sort value itself; a group with no
                         // matching ads has no key.
-                        List<Ad> currentDictionary = dictionary.ContainsKey(sorts[sort]) ? dictionary[sorts[sort]].ToList() : null;
-                        if (currentDictionary == null || currentDictionary.Count == 0)
+                        List<Ad> currentAds = dictionary.ContainsKey(sorts[sort]) ? dictionary[sorts[sort]].ToList() : null;
+                        if (currentAds == null || currentAds.Count == 0)
                         {
                             //if dictionary is no more isset, then increase sorts and load new ad or default Ad
-                            while (currentDictionary == null)
+                            while (currentAds == null)
                             {
                                 sort++;
                                 AllBlocksIsError = false;
@@ -177,7 +177,7 @@ namespace TelvoZo
                                 }
                                 if (dictionary.ContainsKey(sorts[sort]))
                                 {
-                                    currentDictionary = dictionary[sorts[sort]].ToList();
+                                    currentAds = dictionary[sorts[sort]].ToList();
                                 }
                             }
                             
@@ -191,12 +191,12 @@ namespace TelvoZo
                         {
                             // Wraps to the first ad in the group, e.g. with 3 ads an index of 3
                             // becomes 0.
-                            if (AdsIndex >= currentDictionary.Count())
+                            if (AdsIndex >= currentAds.Count())
                             {
                                 AdsIndex = 0;
                             }
 
-                            NAd = currentDictionary[AdsIndex];
+                            NAd = currentAds[AdsIndex];
                             AdsIndex++;
                         }
                         try
@@ -208,7 +208,7 @@ namespace TelvoZo
                                 exceptionMessage = null;
                                 // Going through a group with a non-zero sort resets the
                                 // rotation to the first group and first ad.
-                                if (NAd.sort > 0 && AdsIndex >= currentDictionary.Count)
+                                if (NAd.sort > 0 && AdsIndex >= currentAds.Count)
                                 {
                                     AdsIndex = 0;
                                     sort = 0;
@@ -225,7 +225,7 @@ namespace TelvoZo
                         {
                             exceptionMessage = ex.Message;
                             NEW_GetAdsTimer_Tick_Counter++;
-                            if (NEW_GetAdsTimer_Tick_Counter == Ads.ads.Count)
+                            if (NEW_GetAdsTimer_Tick_Counter == Config.ads.Count)
                             {
                                 NEW_GetAdsTimer_Tick_Counter = 0;
                                 AllBlocksIsError = true;
@@ -236,11 +236,11 @@ namespace TelvoZo
                         finally
                         {
                             //if ads of current dictionary is ended, then Adsindex and sort are reset
-                            if (AdsIndex >= currentDictionary.Count())
+                            if (AdsIndex >= currentAds.Count())
                             {
                                 // With a single ad overall, selection always restarts at the first
                                 // group and first ad.
-                                if (Ads.ads.Count == 1)
+                                if (Config.ads.Count == 1)
                                 {
                                     AdsIndex = 0;
                                     sort = 0;
@@ -252,7 +252,7 @@ namespace TelvoZo
                                         // After errors, move on to the next group only once the
                                         // error count reaches this group's size. Otherwise restart
                                         // from the first group.
-                                        if (NEW_GetAdsTimer_Tick_Counter >= currentDictionary.Count)
+                                        if (NEW_GetAdsTimer_Tick_Counter >= currentAds.Count)
                                         {
                                             sort = sort + 1;
                                             this.Ad = null;

@@ -600,7 +600,6 @@ namespace TelvoZo
                 cp.Children.Add(email);
 
                 PasswordBox password = new PasswordBox();
-                var brush = password.BorderBrush;
                 password.PasswordChanged += (object passwordSender, RoutedEventArgs args) =>
                 {
                     if (password.Password.Length > 0)

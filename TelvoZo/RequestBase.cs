@@ -114,7 +114,7 @@ namespace TelvoZo
 				// exception.
 				if (type == E_METRIC_CONNECT_TYPE.PLAYLIST || type == E_METRIC_CONNECT_TYPE.EPG || type == E_METRIC_CONNECT_TYPE.STREAM)
 				{
-					App.moduleAppMetrcia.SendConnect(type, request.RequestUri.Host.ToString(), statusCode: StatusCode);
+					App.moduleAppMetrcia.SendConnect(type, request.RequestUri.Host, statusCode: StatusCode);
 				}
 			}
 		}
