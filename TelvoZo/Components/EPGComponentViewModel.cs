@@ -399,7 +399,7 @@ namespace TelvoZo.Components
                 }
                 
                 // Archive flags are set only for channels that have archive days.
-                if (channelEpg != null && CurrentChannel.day_archive > 0)
+                if (CurrentChannel.day_archive > 0)
                 {
                     foreach (var epg in channelEpg.epg)
                     {
