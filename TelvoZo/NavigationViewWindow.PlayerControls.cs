@@ -142,7 +142,8 @@ namespace TelvoZo
         private Grid noInternetGrid;
 
         /// <summary>
-        /// Offline: the no-internet overlay of ShowNoInternetGrid(). Online: that overlay goes if it is shown.
+        /// Offline: ShowNoInternetGrid shows the no-internet overlay. Online: that overlay goes if it
+        /// is shown.
         /// No dialog is closed.
         /// </summary>
         private void NEW_VideoWating_InternetConnect()
